@@ -1,0 +1,132 @@
+using QRPay_Base.Enums;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using WebApiLibrary.Interfaces;
+
+namespace WebApiLibrary
+{
+    public static class MainHelper
+    {
+        static Main mainApp { get; set; }
+        public static Main Instance
+        {
+            get
+            {
+                return mainApp;
+            }
+            set
+            {
+                mainApp = value;
+            }
+        }
+        private static DateTime statusChanged { get; set; } = DateTime.Now;
+        static PaymentStatus paymentStatus { get; set; } = PaymentStatus.success;
+
+        public static PaymentStatus CurrentStatus
+        {
+            get
+            {
+                if (paymentStatus == PaymentStatus.process)
+                {
+                    if ((statusChanged.AddSeconds(mainApp.config.TimeOutSecond)) < DateTime.Now)
+                    {
+                        paymentStatus = PaymentStatus.connectionTimeOut;
+                        statusChanged = DateTime.Now;
+                    }
+                }
+                return paymentStatus;
+            }
+            set
+            {
+                paymentStatus = value;
+                statusChanged = DateTime.Now;
+            }
+        }
+        
+        static Dictionary<string, InvoiceResultInfo> paymentInfos = new Dictionary<string, InvoiceResultInfo>();
+
+        public static InvoiceResultInfo GetStatus(string id)
+        {
+            var value = new InvoiceResultInfo(id, PaymentStatus.error);
+
+            if (string.IsNullOrEmpty(id))
+                value = paymentInfos.LastOrDefault().Value;
+            else
+            {
+                if (paymentInfos.TryGetValue(id, out var loopObject))
+                    value = loopObject;
+            }
+
+            if (value == null)
+                return new InvoiceResultInfo(id, PaymentStatus.error);
+
+            if (value.status == PaymentStatus.process)
+            {
+                if ((statusChanged.AddSeconds(mainApp.config.TimeOutSecond)) < DateTime.Now)
+                {
+                    value.status = PaymentStatus.connectionTimeOut;
+
+                    SetStatus(id, value);
+
+                    mainApp.SendOrderStatus(PaymentStatus.connectionTimeOut);
+                }
+            }
+
+            return value;
+        }
+
+        public static void SetStatus(string id, InvoiceResultInfo status, bool sendMainApp = false)
+        {
+            if (string.IsNullOrEmpty(id))
+            {
+                var item = paymentInfos.LastOrDefault();
+                paymentInfos[item.Key] = status;
+            }
+            else
+            {
+                if (paymentInfos.TryGetValue(id, out var loopObject))
+                {
+                    if (((int)loopObject.status) >= (int)PaymentStatus.connectionTimeOut)
+                    {
+                        paymentInfos[id] = status;
+                    }
+                    else if (((int)loopObject.status) < ((int)status.status))
+                    {
+                        paymentInfos[id] = status;
+                    }
+                    else
+                    {
+                        if (status.status == PaymentStatus.process && loopObject.status == PaymentStatus.process)
+                            throw new Exception("Этот заказ ожидает оплаты");
+
+                        if ((loopObject.status == PaymentStatus.success ||
+                            loopObject.status == PaymentStatus.approved) && (
+                            status.status == PaymentStatus.success ||
+                            status.status == PaymentStatus.approved))
+                            throw new Exception("Этот заказ оплачен");
+                    }
+                }
+                else
+                {
+                    paymentInfos.Add(id, status);
+                }
+            }
+
+            if (sendMainApp)
+                mainApp.SendOrderStatus(status.status);
+
+            statusChanged = DateTime.Now;
+        }
+
+        public static void SetLastStatus(PaymentStatus status)
+        {
+            var item = paymentInfos.LastOrDefault();
+            item.Value.status = status;
+            paymentInfos[item.Key] = item.Value;
+            mainApp.SendOrderStatus(status);
+            statusChanged = DateTime.Now;
+        }
+
+    }
+}

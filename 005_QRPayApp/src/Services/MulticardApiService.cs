@@ -1,0 +1,178 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using QRPay.Helpers;
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+
+namespace QRPay_App.Services
+{
+    public class MulticardApiService
+    {
+        static DateTime tokenExpireDate = DateTime.Now;
+        private string token;
+        public MultyCardConfig config;
+
+        public MulticardApiService(MultyCardConfig config)
+        {
+            this.config = config;
+        }
+
+        public BaseResponse<InfoModel> CancelRequest(string uuid)
+        {
+            var client = GetClient();
+            var model = new { };
+            var res = client.PostAsync($"/tips/store/{config.StoreId}/order/cancel/{uuid}", getContent(model)).GetAwaiter().GetResult();
+            Logger.Log($"CancelRequest: /tips/store/{config.StoreId}/order/cancel/{uuid}");
+            if (res.IsSuccessStatusCode)
+            {
+                var data = res.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                return JsonConvert.DeserializeObject<BaseResponse<InfoModel>>(data);
+            }
+            if (res.StatusCode == HttpStatusCode.Unauthorized)
+            {
+                GetToken();
+                return CancelRequest(uuid);
+            }
+            Logger.Log("MulticardApiService->CancelPayment: " + res);
+            throw GetException(res, true);
+        }
+
+
+        public bool CancelUzQrInvoice(string uuid)
+        {
+            var client = GetClient();
+            var model = new { };
+            var res = client.PostAsync($"/tips/store/{config.StoreId}/order/qronline/{uuid}/cancel", getContent(model)).GetAwaiter().GetResult();
+            Logger.Log($"CancelUzQrInvoice: /tips/store/{config.StoreId}/order/qronline/{uuid}/cancel");
+            if (res.IsSuccessStatusCode)
+            {
+                Logger.Log($"CancelUzQrInvoice -> " + uuid + " -> OK");
+                return true;
+            }
+            if (res.StatusCode == HttpStatusCode.Unauthorized)
+            {
+                GetToken();
+                return CancelUzQrInvoice(uuid);
+            }
+            Logger.Log("MulticardApiService->CancelUzQrInvoice: " + res);
+            throw GetException(res, true);
+        }
+
+        public BaseResponse<object> AggregatorPayment(string invoiceId, string otp)
+        {
+            HttpClient client = GetClient();
+            var model = new
+            {
+                otp = otp
+            };
+            var reqUrl = $"/tips/store/{config.StoreId}/order/pay/{invoiceId}";
+            Logger.Log("QRPay_App.Services.AggregatorPayment.SendRequest => " + config.Url + reqUrl);
+            var result = client.PostAsync(reqUrl, getContent(model)).GetAwaiter().GetResult();
+            if (result.IsSuccessStatusCode)
+            {
+                var content = result.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                Logger.Log("MulticardApiService->AggregatorPayment: success: " + content);
+                return JsonConvert.DeserializeObject<BaseResponse<object>>(content);
+            }
+            if (result.StatusCode == HttpStatusCode.Unauthorized)
+            {
+                GetToken();
+                return AggregatorPayment(invoiceId, otp);
+            }
+            Logger.Log("MulticardApiService->AggregatorPayment: " + result);
+            throw GetException(result, true);
+        }
+
+        #region publicmethods
+        void GetToken()
+        {
+            using (var httpClient = new HttpClient())
+            {
+                using (var client = new HttpClient())
+                {
+                    httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                    client.BaseAddress = new Uri(config.Url);
+                    var authcont = new TokenRequest(config.ApplicationId, config.Secret);
+                    var response = client.PostAsync($"auth", getContent(authcont)).Result;
+                    if (response.StatusCode == HttpStatusCode.OK)
+                    {
+                        var data = response.Content.ReadAsStringAsync().Result;
+                        var acc = JsonConvert.DeserializeObject<TokenModel>(data);
+                        token = acc.token;
+                        DateTime.TryParseExact(acc.expiry, "yyyy-MM-dd HH:mm:ss", null, System.Globalization.DateTimeStyles.None, out tokenExpireDate);
+                    }
+                    else
+                    {
+                        Logger.Log("MulticardApiService->GetToken: " + response);
+                        throw new Exception(response.StatusCode.ToString());
+                    }
+                }
+            }
+        }
+        HttpClient GetClient()
+        {
+            HttpClient client = new HttpClient()
+            {
+                Timeout = TimeSpan.FromMinutes(1),
+                DefaultRequestHeaders =
+                {
+                    Accept = { new MediaTypeWithQualityHeaderValue("application/json") }
+                },
+            };
+            var url = config.Url;
+            if (config.ForTest) url = url.Replace("https://", "https://dev-");
+            client.BaseAddress = new Uri(url);
+            if (string.IsNullOrEmpty(token) || DateTime.Now > tokenExpireDate)
+            {
+                GetToken();
+            }
+            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+
+            return client;
+        }
+        #endregion
+
+        #region privatemethods
+        HttpContent getContent<T>(T model)
+        {
+            return new StringContent(JsonConvert.SerializeObject(model), Encoding.UTF8, "application/json");
+        }
+        Exception GetException(HttpResponseMessage result, bool forCard)
+        {
+            var str = result.Content.ReadAsStringAsync().Result;
+            throw GetException(str, result.StatusCode);
+        }
+        Exception GetException(string dataStr, HttpStatusCode statusCode)
+        {
+            try
+            {
+                JObject jsonData = JObject.Parse(dataStr);
+                var errorSms = jsonData["error"]?["code"]?.ToString();
+                var descriptionSms = jsonData["description"]?.ToString();
+                if (!string.IsNullOrWhiteSpace(descriptionSms))
+                {
+                    return (new Exception(descriptionSms));
+                }
+                var detailsSms = jsonData["error"]?["details"]?.ToString();
+                if (!string.IsNullOrWhiteSpace(detailsSms))
+                {
+                    return (new Exception(detailsSms));
+                }
+            }
+            catch
+            { }
+            return (new Exception(statusCode.ToString() + " -> " + dataStr));
+        }
+        #endregion
+
+        #region Json
+        public class InfoModel
+        {
+            public string message { get; set; }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,17 @@
+namespace QRPay.Services.PaymeService
+{
+    public class ReceiptsCheckResultModel
+    {
+        public string jsonrpc { get; set; }
+        public string id { get; set; }
+
+        [Newtonsoft.Json.JsonProperty("result")]
+        public ResultModel Result { get; set; }
+
+        public class ResultModel
+        {
+            [Newtonsoft.Json.JsonProperty("state")]
+            public CheckState State { get; set; }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace QRPayLib.Services.PaymentService
+{
+    /// <summary>
+    /// Empty placeholder type.
+    /// </summary>
+    public class BaseRecieptCreateModel
+    {
+    }
+}

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.ServiceProcess;
+using QrPayLoader.Helper;
 
 namespace QrPayLoader
 {

@@ -1,4 +1,3 @@
-using Multicard.Infrastructure.Helpers;
 using QRPay_Base.Enums;
 using QRPayLib.Data;
 using QRPayLib.Enums;

@@ -27,7 +27,7 @@ namespace QRPayLib.Services.SoliqService
             }
             catch (Exception ex)
             {
-                Logger.Log("getPackageCode error: m: " + mxik, ex, exceptionLog: false);
+                Logger.Log("getPackageCode error: m: " + mxik, ex, writeConsole: false);
             }
             return "0000";
         }

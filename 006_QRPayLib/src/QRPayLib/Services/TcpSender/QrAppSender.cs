@@ -166,7 +166,7 @@ namespace QRPayLib.Services.TcpSender
             }
             catch (Exception ex)
             {
-                Logger.Log("stopProgram(kill): ", ex, exceptionLog: false);
+                Logger.Log("stopProgram(kill): ", ex, writeConsole: false);
             }
         }
     }

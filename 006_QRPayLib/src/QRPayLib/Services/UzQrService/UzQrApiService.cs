@@ -64,10 +64,10 @@ namespace QRPayLib.Services.UzQrService
             {
                 model.ofd = null;
             }
-            Logger.Log("CreateReceipt request body: " + JsonConvert.SerializeObject(model), exceptionLog: false);
+            Logger.Log("CreateReceipt request body: " + JsonConvert.SerializeObject(model), writeConsole: false);
             HttpResponseMessage result = resiliencePipeline.Execute(() => client.PostAsync($"/tips/store/{config.StoreId}/order/qronline", GetContent(model)).GetAwaiter().GetResult());
             string text = result.Content.ReadAsStringAsync().GetAwaiter().GetResult();
-            Logger.Log("CreateReceipt response: " + text, exceptionLog: false);
+            Logger.Log("CreateReceipt response: " + text, writeConsole: false);
             if (result.IsSuccessStatusCode)
             {
                 BaseResponse<UzQrResultModel> baseResponse = JsonConvert.DeserializeObject<BaseResponse<UzQrResultModel>>(text);
@@ -120,7 +120,7 @@ namespace QRPayLib.Services.UzQrService
                 }
                 catch (Exception ex)
                 {
-                    Logger.Log("CreateOrGetReceipt: status check failed for " + existingPayment.InvoiceId + ", creating new invoice", ex, exceptionLog: false);
+                    Logger.Log("CreateOrGetReceipt: status check failed for " + existingPayment.InvoiceId + ", creating new invoice", ex, writeConsole: false);
                 }
             }
             return CreateReceipt(amount, rkModel);

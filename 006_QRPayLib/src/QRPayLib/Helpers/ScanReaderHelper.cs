@@ -1,0 +1,6 @@
+namespace QRPayLib.Helpers
+{
+    public class ScanReaderHelper
+    {
+    }
+}

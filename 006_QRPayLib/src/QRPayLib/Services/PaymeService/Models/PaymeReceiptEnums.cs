@@ -1,0 +1,10 @@
+namespace QRPayLib.Services.PaymeService.Models
+{
+    public enum PaymeReceiptState
+    {
+    }
+
+    public enum PaymeReceiptType
+    {
+    }
+}

@@ -1,0 +1,59 @@
+using Newtonsoft.Json.Linq;
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace QRPay.Tests
+{
+    /// <summary>
+    /// A copy of the built QRPayAll (net10.0) in a folder of its own, started as its users start it,
+    /// with its shipped appsettings.json changed by the test.
+    /// </summary>
+    public sealed class ServiceProcess : IDisposable
+    {
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "qrpay-" + Guid.NewGuid().ToString("N"));
+        private readonly Process process;
+
+        public ServiceProcess(Action<JObject> configure)
+        {
+            var build = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+            var source = Path.Combine(build.Parent.Parent.Parent.Parent.Parent.FullName, "009_QRPayAll", "bin", build.Parent.Name, "net10.0");
+            foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories).Where(f => !f.Contains("Logs") && !f.EndsWith(".db")))
+            {
+                var target = Path.Combine(Folder, Path.GetRelativePath(source, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+            var settings = JObject.Parse(File.ReadAllText(Path.Combine(Folder, "appsettings.json")));
+            configure(settings);
+            File.WriteAllText(Path.Combine(Folder, "appsettings.json"), settings.ToString());
+            process = Process.Start(new ProcessStartInfo("dotnet", "QRPayAll.dll") { WorkingDirectory = Folder, RedirectStandardOutput = true, RedirectStandardError = true });
+            process.OutputDataReceived += (s, e) => { };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+        }
+
+        public string Log => Directory.Exists(Path.Combine(Folder, "Logs"))
+            ? string.Join("\n", Directory.GetFiles(Path.Combine(Folder, "Logs"), "*.txt", SearchOption.AllDirectories).OrderBy(f => f).Select(f => File.ReadAllText(f)))
+            : "";
+
+        public void WaitForLog(string text, int seconds = 30)
+        {
+            var until = DateTime.Now.AddSeconds(seconds);
+            while (!Log.Contains(text))
+            {
+                Assert.True(DateTime.Now < until && !process.HasExited, "no \"" + text + "\" in the log:\n" + Log);
+                Thread.Sleep(200);
+            }
+        }
+
+        public void Dispose()
+        {
+            try { process.Kill(true); process.WaitForExit(5000); } catch { }
+            try { Directory.Delete(Folder, true); } catch { }
+        }
+    }
+}

@@ -22,6 +22,7 @@ namespace WebApiLibrary
         public event PlSessionClosedHandler SessionClosed;
 
         OrderInfo lastModel;
+        string lastId;
 
         public void Start(string configJson)
         {
@@ -53,7 +54,7 @@ namespace WebApiLibrary
             try
             {
                 var obj = JsonConvert.DeserializeObject<InvoiceResultInfo>(JsonConvert.SerializeObject(model));
-                MainHelper.SetStatus(obj.uuid, obj);
+                MainHelper.SetStatus(lastId, obj);
             }
             catch (Exception ex)
             {
@@ -66,6 +67,7 @@ namespace WebApiLibrary
             try
             {
                 this.lastModel = model;
+                lastId = model.guid + amount.ToString();
 
                 MainHelper.SetStatus(model.guid + amount.ToString(), new InvoiceResultInfo(model.guid, PaymentStatus.process));
 

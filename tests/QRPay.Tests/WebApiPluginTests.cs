@@ -1,0 +1,111 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using QRPay_Base.Enums;
+using System;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using WebApiLibrary;
+using WebApiLibrary.Interfaces;
+using WebApiLibrary.Models;
+using Xunit;
+
+namespace QRPay.Tests
+{
+    public class WebApiPluginTests
+    {
+        static ServiceProcess startWithWebApi(int port, int timeOutSecond) => new ServiceProcess(s =>
+        {
+            s["QrAppConfig"]["PortListener"] = port + 10;
+            s["Plugins"][0]["Setting"]["Port"] = port;
+            s["Plugins"][0]["Setting"]["TimeOutSecond"] = timeOutSecond;
+        });
+
+        static Task<string> newOrder(HttpClient http, string auth, string guid, PaymentMethod method)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, "api/order/NewOrder")
+            {
+                Content = new StringContent(JsonConvert.SerializeObject(new { Amount = 1500, Detail = new { guid, items = new object[0], employee = new { }, table = new { }, cashdesk = new { }, paymentMethod = method } }), Encoding.UTF8, "application/json")
+            };
+            request.Headers.Add("Auth", auth);
+            return http.SendAsync(request).ContinueWith(t => t.Result.Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public async Task An_order_posted_to_the_plugin_gets_the_status_the_core_sends_back()
+        {
+            using var service = startWithWebApi(15200, 20);
+            service.WaitForLog("Allplugins started");
+            var http = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:15200/") };
+            for (int i = 0; i < 50 && !(await http.GetAsync("swagger/QRPay/swagger.json").ContinueWith(t => t.Status == TaskStatus.RanToCompletion && t.Result.IsSuccessStatusCode)); i++)
+                await Task.Delay(200);
+
+            Assert.Contains("Auth", await newOrder(http, "wrong", "order-1", PaymentMethod.DC));
+
+            var answer = newOrder(http, "till-secret", "order-1", PaymentMethod.DC);
+            service.WaitForLog("DCService->CreateReciept");
+            using (var cancel = new System.Net.Sockets.TcpClient("127.0.0.1", 15211))
+            {
+                var request = Encoding.UTF8.GetBytes("{\"invoiceId\":\"order-1\"}");
+                cancel.GetStream().Write(request, 0, request.Length);
+                cancel.GetStream().Read(new byte[2], 0, 2);
+            }
+            Assert.Equal((int)PaymentStatus.Error, (int)JObject.Parse(await answer)["status"]);
+
+            var status = new HttpRequestMessage(HttpMethod.Get, "api/order/OrderStatus?amount=1500&id=order-1");
+            status.Headers.Add("Auth", "till-secret");
+            Assert.Equal((int)PaymentStatus.Error, (int)JObject.Parse(await (await http.SendAsync(status)).Content.ReadAsStringAsync())["status"]);
+        }
+
+        [Fact]
+        public async Task An_order_in_process_refuses_a_second_one_and_times_out()
+        {
+            using var service = startWithWebApi(15300, 3);
+            service.WaitForLog("Allplugins started");
+            var http = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:15300/") };
+            for (int i = 0; i < 50 && !(await http.GetAsync("swagger/QRPay/swagger.json").ContinueWith(t => t.Status == TaskStatus.RanToCompletion && t.Result.IsSuccessStatusCode)); i++)
+                await Task.Delay(200);
+
+            var first = newOrder(http, "till-secret", "order-2", PaymentMethod.None);
+            await Task.Delay(1000);
+            Assert.Contains("активный заказ", await newOrder(http, "till-secret", "order-3", PaymentMethod.None));
+            Assert.Equal((int)PaymentStatus.connectionTimeOut, (int)JObject.Parse(await first)["status"]);
+        }
+
+        [Fact]
+        public void MainHelper_orders_statuses_by_value_and_refuses_repeats()
+        {
+            var plugin = new Main { config = new WebConfig { TimeOutSecond = 60 } };
+            MainHelper.Instance = plugin;
+            var id = Guid.NewGuid().ToString();
+
+            MainHelper.SetStatus(id, new InvoiceResultInfo(id, PaymentStatus.process));
+            Assert.Throws<Exception>(() => MainHelper.SetStatus(id, new InvoiceResultInfo(id, PaymentStatus.process)));
+            MainHelper.SetStatus(id, new InvoiceResultInfo(id, PaymentStatus.success));
+            MainHelper.SetStatus(id, new InvoiceResultInfo(id, PaymentStatus.process));
+            Assert.Equal(PaymentStatus.success, MainHelper.GetStatus(id).status);
+            Assert.Throws<Exception>(() => MainHelper.SetStatus(id, new InvoiceResultInfo(id, PaymentStatus.approved)));
+
+            MainHelper.SetStatus(id, new InvoiceResultInfo(id, PaymentStatus.error));
+            MainHelper.SetStatus(id, new InvoiceResultInfo(id, PaymentStatus.process));
+            Assert.Equal(PaymentStatus.process, MainHelper.GetStatus(id).status);
+            Assert.Equal(PaymentStatus.error, MainHelper.GetStatus("unknown").status);
+        }
+
+        [Fact]
+        public void MainHelper_times_an_order_in_process_out_and_tells_the_core()
+        {
+            var plugin = new Main { config = new WebConfig { TimeOutSecond = 0 } };
+            var told = new TaskCompletionSource<PaymentStatus>();
+            plugin.OrderStatusChanged += (order, status, app) => told.TrySetResult(status);
+            MainHelper.Instance = plugin;
+            var id = Guid.NewGuid().ToString();
+
+            MainHelper.SetStatus(id, new InvoiceResultInfo(id, PaymentStatus.process));
+            System.Threading.Thread.Sleep(20);
+            Assert.Equal(PaymentStatus.connectionTimeOut, MainHelper.GetStatus(id).status);
+            Assert.True(told.Task.Wait(5000));
+            Assert.Equal(PaymentStatus.connectionTimeOut, told.Task.Result);
+        }
+    }
+}

@@ -17,10 +17,17 @@ namespace QRPay.Tests
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "qrpay-" + Guid.NewGuid().ToString("N"));
         private readonly Process process;
 
+        static readonly DirectoryInfo build = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+
+        /// <summary>
+        /// The output folder of a project of this checkout, built in the tests' configuration.
+        /// </summary>
+        public static string Output(string part, string framework) =>
+            Path.Combine(build.Parent.Parent.Parent.Parent.Parent.FullName, part, "bin", build.Parent.Name, framework);
+
         public ServiceProcess(Action<JObject> configure)
         {
-            var build = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-            var source = Path.Combine(build.Parent.Parent.Parent.Parent.Parent.FullName, "009_QRPayAll", "bin", build.Parent.Name, "net10.0");
+            var source = Output("009_QRPayAll", "net10.0");
             foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories).Where(f => !f.Contains("Logs") && !f.EndsWith(".db")))
             {
                 var target = Path.Combine(Folder, Path.GetRelativePath(source, file));

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using QRPay_Base.Enums;
 using System;
-using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using WebApiLibrary;
@@ -21,28 +20,16 @@ namespace QRPay.Tests
             s["Plugins"][0]["Setting"]["TimeOutSecond"] = timeOutSecond;
         });
 
-        static Task<string> newOrder(HttpClient http, string auth, string guid, PaymentMethod method)
-        {
-            var request = new HttpRequestMessage(HttpMethod.Post, "api/order/NewOrder")
-            {
-                Content = new StringContent(JsonConvert.SerializeObject(new { Amount = 1500, Detail = new { guid, items = new object[0], employee = new { }, table = new { }, cashdesk = new { }, paymentMethod = method } }), Encoding.UTF8, "application/json")
-            };
-            request.Headers.Add("Auth", auth);
-            return http.SendAsync(request).ContinueWith(t => t.Result.Content.ReadAsStringAsync().Result);
-        }
-
         [Fact]
         public async Task An_order_posted_to_the_plugin_gets_the_status_the_core_sends_back()
         {
             using var service = startWithWebApi(15200, 20);
             service.WaitForLog("Allplugins started");
-            var http = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:15200/") };
-            for (int i = 0; i < 50 && !(await http.GetAsync("swagger/QRPay/swagger.json").ContinueWith(t => t.Status == TaskStatus.RanToCompletion && t.Result.IsSuccessStatusCode)); i++)
-                await Task.Delay(200);
+            var till = new Till(15200) { Auth = "wrong" };
+            Assert.Contains("Auth", await till.NewOrder("order-1", 1500, PaymentMethod.DC));
 
-            Assert.Contains("Auth", await newOrder(http, "wrong", "order-1", PaymentMethod.DC));
-
-            var answer = newOrder(http, "till-secret", "order-1", PaymentMethod.DC);
+            till.Auth = "till-secret";
+            var answer = till.NewOrder("order-1", 1500, PaymentMethod.DC);
             service.WaitForLog("DCService->CreateReciept");
             using (var cancel = new System.Net.Sockets.TcpClient("127.0.0.1", 15211))
             {
@@ -51,10 +38,7 @@ namespace QRPay.Tests
                 cancel.GetStream().Read(new byte[2], 0, 2);
             }
             Assert.Equal((int)PaymentStatus.Error, (int)JObject.Parse(await answer)["status"]);
-
-            var status = new HttpRequestMessage(HttpMethod.Get, "api/order/OrderStatus?amount=1500&id=order-1");
-            status.Headers.Add("Auth", "till-secret");
-            Assert.Equal((int)PaymentStatus.Error, (int)JObject.Parse(await (await http.SendAsync(status)).Content.ReadAsStringAsync())["status"]);
+            Assert.Equal((int)PaymentStatus.Error, (int)(await till.Status("order-1", 1500))["status"]);
         }
 
         [Fact]
@@ -62,13 +46,10 @@ namespace QRPay.Tests
         {
             using var service = startWithWebApi(15300, 3);
             service.WaitForLog("Allplugins started");
-            var http = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:15300/") };
-            for (int i = 0; i < 50 && !(await http.GetAsync("swagger/QRPay/swagger.json").ContinueWith(t => t.Status == TaskStatus.RanToCompletion && t.Result.IsSuccessStatusCode)); i++)
-                await Task.Delay(200);
-
-            var first = newOrder(http, "till-secret", "order-2", PaymentMethod.None);
+            var till = new Till(15300);
+            var first = till.NewOrder("order-2", 1500, PaymentMethod.None);
             await Task.Delay(1000);
-            Assert.Contains("активный заказ", await newOrder(http, "till-secret", "order-3", PaymentMethod.None));
+            Assert.Contains("активный заказ", await till.NewOrder("order-3", 1500, PaymentMethod.None));
             Assert.Equal((int)PaymentStatus.connectionTimeOut, (int)JObject.Parse(await first)["status"]);
         }
 

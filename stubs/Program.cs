@@ -1,0 +1,29 @@
+// Stand-ins for the outside servers that the project talks to, for runs and tests on this machine.
+// Each keeps its state in memory and computes its answers from what it was sent; each has /stub/...
+// calls for the run to play the customer. Start the ones needed, each on its own 127.0.0.1 port:
+//   dotnet stubs/bin/Debug/net10.0/Stubs.dll multicard=5101 fiscal=5102 dc=5103 terminal=5104
+using System.Net;
+using Stubs;
+
+var builder = WebApplication.CreateBuilder();
+builder.Logging.ClearProviders();
+var stands = args.Where(a => a.Contains('=')).Select(a => a.Split('=')).ToDictionary(a => a[0], a => int.Parse(a[1]));
+builder.WebHost.ConfigureKestrel(kestrel =>
+{
+    foreach (var stand in stands)
+        kestrel.Listen(IPAddress.Loopback, stand.Value);
+});
+var app = builder.Build();
+foreach (var stand in stands)
+{
+    var routes = app.MapGroup("").RequireHost("*:" + stand.Value);
+    switch (stand.Key)
+    {
+        case "multicard": MulticardStub.Map(routes, stand.Value); break;
+        case "terminal": TerminalStub.Map(routes); break;
+        case "dc": DushanbeCityStub.Map(routes); break;
+        default: throw new ArgumentException("unknown stand-in " + stand.Key);
+    }
+}
+Console.WriteLine("stand-ins listening: " + string.Join(", ", stands.Select(s => s.Key + "=" + s.Value)));
+app.Run();

@@ -1,7 +1,7 @@
 // Stand-ins for the outside servers that the project talks to, for runs and tests on this machine.
 // Each keeps its state in memory and computes its answers from what it was sent; each has /stub/...
 // calls for the run to play the customer. Start the ones needed, each on its own 127.0.0.1 port:
-//   dotnet stubs/bin/Debug/net10.0/Stubs.dll multicard=5101 fiscal=5102 dc=5103 terminal=5104
+//   dotnet stubs/bin/Debug/net10.0/Stubs.dll multicard=5101 fiscal=5102 dc=5103 terminal=5104 paymentinfo=5105
 using System.Net;
 using Stubs;
 
@@ -22,6 +22,8 @@ foreach (var stand in stands)
         case "multicard": MulticardStub.Map(routes, stand.Value); break;
         case "terminal": TerminalStub.Map(routes); break;
         case "dc": DushanbeCityStub.Map(routes); break;
+        case "fiscal": FiscalDriveStub.Map(routes, stand.Value); break;
+        case "paymentinfo": PaymentInfoStub.Map(routes); break;
         default: throw new ArgumentException("unknown stand-in " + stand.Key);
     }
 }

@@ -21,7 +21,7 @@ namespace QRPay.Tests
     /// </summary>
     public class PaymentFlowTests
     {
-        static ServiceProcess start(int basePort, Action<JObject> more = null) => new ServiceProcess(s =>
+        internal static ServiceProcess start(int basePort, Action<JObject> more = null) => new ServiceProcess(s =>
         {
             s["QrAppConfig"]["PortListener"] = basePort;
             s["MultyCard"]["Url"] = $"http://127.0.0.1:{basePort + 2}/";
@@ -33,9 +33,9 @@ namespace QRPay.Tests
             more?.Invoke(s);
         });
 
-        static StubProcess stubs(int basePort) => new StubProcess("multicard=" + (basePort + 2), "dc=" + (basePort + 3), "terminal=" + (basePort + 4));
+        internal static StubProcess stubs(int basePort, params string[] more) => new StubProcess(new[] { "multicard=" + (basePort + 2), "dc=" + (basePort + 3), "terminal=" + (basePort + 4) }.Concat(more).ToArray());
 
-        static JObject invoice(int basePort, string guid, int index = 0)
+        internal static JObject invoice(int basePort, string guid, int index = 0)
         {
             for (int i = 0; i < 100; i++)
             {
@@ -50,7 +50,7 @@ namespace QRPay.Tests
         static int invoiceCount(int basePort, string guid) =>
             JArray.Parse(StubProcess.Http(basePort + 2).GetStringAsync("stub/invoices").Result).Count(v => (string)v["guid"] == guid);
 
-        static void play(int port, string path) => Assert.True(StubProcess.Http(port).PostAsync(path, null).Result.IsSuccessStatusCode);
+        internal static void play(int port, string path) => Assert.True(StubProcess.Http(port).PostAsync(path, null).Result.IsSuccessStatusCode);
 
         static void cancel(int basePort, string invoiceId)
         {
@@ -60,7 +60,7 @@ namespace QRPay.Tests
             client.GetStream().Read(new byte[2], 0, 2);
         }
 
-        static (int status, int type) payment(ServiceProcess service, string invoiceId)
+        internal static (int status, int type) payment(ServiceProcess service, string invoiceId)
         {
             using var db = new SqliteConnection("Data Source=" + Path.Combine(service.Folder, "QRPay.db"));
             db.Open();

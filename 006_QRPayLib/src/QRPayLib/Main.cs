@@ -779,6 +779,7 @@ namespace QRPayLib
                     if (fix.Error.Code == virtualPosNotOpened)
                     {
                         isOpenPosSession = false;
+                        orderData.IsSendedToFix = false;
                         return getFixData(uuid, orderData);
                     }
                     // isRepeatTimePast allows the time-past error one extra attempt per run of
@@ -787,6 +788,7 @@ namespace QRPayLib
                     if (fix.Error.Code == virtualPosTimePast && !isRepeatTimePast)
                     {
                         isRepeatTimePast = true;
+                        orderData.IsSendedToFix = false;
                         return getFixData(uuid, orderData);
                     }
                 }

@@ -76,6 +76,7 @@ namespace Stubs
             });
             routes.MapPost("/stub/close-z", () => { lock (gate) open = false; return Results.Ok(); });
             routes.MapPost("/stub/time", (DateTime value) => { lock (gate) last = value; return Results.Ok(); });
+            routes.MapGet("/stub/z", () => Results.Json(new JsonObject { ["open"] = open }));
             routes.MapGet("/stub/receipts", () => { lock (gate) return Results.Json(new JsonArray(receipts.Select(r => (JsonNode)r.DeepClone()).ToArray())); });
         }
     }

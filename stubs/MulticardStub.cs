@@ -15,6 +15,8 @@ namespace Stubs
             public long amount;
             public int paid, canceled, qr_payment_provider;
             public string checkout_url;
+            public JsonNode items;
+            public long seq;
 
             public JsonObject Order() => new() { ["uuid"] = uuid, ["checkout_url"] = checkout_url, ["paid"] = paid, ["canceled"] = canceled, ["phone"] = phone,
                 ["qr_payment_id"] = qr_payment_id, ["qr_payment_provider"] = qr_payment_provider, ["amount"] = amount, ["fiscal_url"] = fiscal };
@@ -24,6 +26,7 @@ namespace Stubs
 
         static readonly ConcurrentDictionary<string, Invoice> invoices = new();
         static readonly ConcurrentDictionary<string, bool> tokens = new();
+        static long made;
 
         static IResult ok(JsonNode data) => Results.Json(new JsonObject { ["success"] = true, ["data"] = data });
         static IResult error(int status, string code, string details) =>
@@ -45,12 +48,12 @@ namespace Stubs
                 return action(invoice);
         }
 
-        static IResult create(HttpContext http, int port, string kind, long amount, string guid, Func<Invoice, JsonObject> view)
+        static IResult create(HttpContext http, int port, string kind, long amount, string guid, JsonNode items, Func<Invoice, JsonObject> view)
         {
             if (!authorized(http))
                 return Results.Unauthorized();
             var uuid = Guid.NewGuid().ToString();
-            var invoice = new Invoice { uuid = uuid, kind = kind, amount = amount, guid = guid, checkout_url = $"http://127.0.0.1:{port}/checkout/{uuid}" };
+            var invoice = new Invoice { uuid = uuid, kind = kind, amount = amount, guid = guid, items = items?.DeepClone(), seq = Interlocked.Increment(ref made), checkout_url = $"http://127.0.0.1:{port}/checkout/{uuid}" };
             invoices[uuid] = invoice;
             return ok(view(invoice));
         }
@@ -67,7 +70,7 @@ namespace Stubs
             });
 
             routes.MapPost("/tips/store/{store}/order/create", (HttpContext http, JsonObject body) =>
-                create(http, port, "order", (long)body["orderSum"], (string)body["guid"], i => i.Order()));
+                create(http, port, "order", (long)body["orderSum"], (string)body["guid"], body["items"], i => i.Order()));
             routes.MapGet("/tips/store/{store}/order/get/{uuid}", (HttpContext http, string uuid) => withInvoice(http, uuid, "order", i => ok(i.Order())));
             routes.MapPost("/tips/store/{store}/order/{uuid}/activate", (HttpContext http, string uuid) =>
                 withInvoice(http, uuid, "order", i => { i.canceled = 0; return ok(new JsonObject { ["message"] = "activated " + uuid }); }));
@@ -94,7 +97,7 @@ namespace Stubs
                 }));
 
             routes.MapPost("/tips/store/{store}/order/qronline", (HttpContext http, JsonObject body) =>
-                create(http, port, "qronline", (long)(decimal)body["amount"], (string)body["guid"], i => i.QrOnline()));
+                create(http, port, "qronline", (long)(decimal)body["amount"], (string)body["guid"], body["ofd"], i => i.QrOnline()));
             routes.MapGet("/tips/store/{store}/order/qronline/{uuid}", (HttpContext http, string uuid) => withInvoice(http, uuid, "qronline", i => ok(i.QrOnline())));
             routes.MapMethods("/tips/store/{store}/order/qronline/{uuid}/fiscal", new[] { "PATCH" }, (HttpContext http, string uuid, JsonObject body) =>
                 withInvoice(http, uuid, "qronline", i =>
@@ -121,9 +124,9 @@ namespace Stubs
                 return Results.Ok();
             });
             routes.MapPost("/stub/expire-tokens", () => { tokens.Clear(); return Results.Ok(); });
-            routes.MapGet("/stub/invoices", () => Results.Json(new JsonArray(invoices.Values.Select(i =>
+            routes.MapGet("/stub/invoices", () => Results.Json(new JsonArray(invoices.Values.OrderBy(i => i.seq).Select(i =>
             {
-                var o = i.Order(); o["kind"] = i.kind; o["guid"] = i.guid; return (JsonNode)o;
+                var o = i.Order(); o["kind"] = i.kind; o["guid"] = i.guid; o["items"] = i.items?.DeepClone(); return (JsonNode)o;
             }).ToArray())));
         }
     }

@@ -34,7 +34,7 @@ namespace QRPay.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
                 File.Copy(file, target);
             }
-            var settings = JObject.Parse(File.ReadAllText(Path.Combine(Folder, "appsettings.json")));
+            var settings = JObject.Parse(File.ReadAllText(Path.Combine(source, "..", "..", "..", "appsettings.json")));
             configure(settings);
             File.WriteAllText(Path.Combine(Folder, "appsettings.json"), settings.ToString());
             process = Process.Start(new ProcessStartInfo("dotnet", "QRPayAll.dll") { WorkingDirectory = Folder, RedirectStandardOutput = true, RedirectStandardError = true });

@@ -200,10 +200,11 @@ namespace QRPay_App
                         Logger.Log($"informerScreen showing");
                         if (informerScreen == null)
                             informerScreen = new InformerScreenForm(model.InvoiceId, main);
+                        informerScreen.Info(model.note, model.status, model.InvoiceId);
 
                         if (!AppConfig.Instance.IsHideInfoForm)
                             informerScreen.ShowScreen();
-                        Dispatcher.Run();
+                        System.Windows.Forms.Application.Run();
                     }
                     catch (Exception ex)
                     {

@@ -58,7 +58,7 @@ namespace QRPay.Tests
             s["Plugins"][0]["IsAccess"] = false;
             var setting = s["Plugins"][1]["Setting"];
             s["Plugins"][1]["IsAccess"] = true;
-            setting["XmlInterfaceUrl"] = "127.0.0.1:" + (basePort + 8);
+            setting["XmlInterfaceUrl"] = "localhost:" + (basePort + 8);
             setting["PaymentPorts"] = $"[{{\"Port\":{basePort + 6},\"Type\":1,\"TimeOut\":{timeOut}}},{{\"Port\":{basePort + 7},\"Type\":130,\"TimeOut\":{timeOut}}}]";
             s["VirtualPos"]["IsAccess"] = virtualPos;
             s["VirtualPos"]["Url"] = $"http://127.0.0.1:{basePort + 9}/rpc";

@@ -25,9 +25,16 @@ namespace QRPay.Tests
         public static string Output(string part, string framework) =>
             Path.Combine(build.Parent.Parent.Parent.Parent.Parent.FullName, part, "bin", build.Parent.Name, framework);
 
-        public ServiceProcess(Action<JObject> configure)
+        public ServiceProcess(Action<JObject> configure) : this("009_QRPayAll", "net10.0", "QRPayAll.dll", configure)
         {
-            var source = Output("009_QRPayAll", "net10.0");
+        }
+
+        /// <summary>
+        /// Any program of the checkout: a net48 one runs under Mono, on the X display given.
+        /// </summary>
+        public ServiceProcess(string part, string framework, string program, Action<JObject> configure, string display = null)
+        {
+            var source = Output(part, framework);
             foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories).Where(f => !f.Contains("Logs") && !f.EndsWith(".db")))
             {
                 var target = Path.Combine(Folder, Path.GetRelativePath(source, file));
@@ -37,11 +44,16 @@ namespace QRPay.Tests
             var settings = JObject.Parse(File.ReadAllText(Path.Combine(source, "..", "..", "..", "appsettings.json")));
             configure(settings);
             File.WriteAllText(Path.Combine(Folder, "appsettings.json"), settings.ToString());
-            process = Process.Start(new ProcessStartInfo("dotnet", "QRPayAll.dll") { WorkingDirectory = Folder, RedirectStandardOutput = true, RedirectStandardError = true });
+            var start = new ProcessStartInfo(framework == "net48" ? "mono" : "dotnet", program) { WorkingDirectory = Folder, RedirectStandardOutput = true, RedirectStandardError = true };
+            if (display != null)
+                start.Environment["DISPLAY"] = display;
+            process = Process.Start(start);
             process.OutputDataReceived += (s, e) => { };
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
         }
+
+        public bool HasExited => process.HasExited;
 
         public string Log => Directory.Exists(Path.Combine(Folder, "Logs"))
             ? string.Join("\n", Directory.GetFiles(Path.Combine(Folder, "Logs"), "*.txt", SearchOption.AllDirectories).OrderBy(f => f).Select(f => File.ReadAllText(f)))

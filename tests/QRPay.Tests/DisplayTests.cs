@@ -1,0 +1,80 @@
+using Newtonsoft.Json;
+using System;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace QRPay.Tests
+{
+    /// <summary>
+    /// The customer display (QrCodeWin, net48) under Mono on an Xvfb display of its own.
+    /// </summary>
+    public class DisplayTests
+    {
+        static void send(int port, int status, string note) 
+        {
+            using var client = new TcpClient("127.0.0.1", port);
+            var model = JsonConvert.SerializeObject(new { amount = 150000, commissionAmount = 0, url = "http://127.0.0.1/checkout/inv-1", status, note, jsonData = "", commandDate = DateTime.Now, InvoiceId = "inv-1" });
+            client.GetStream().Write(Encoding.UTF8.GetBytes(model));
+            var answer = new byte[2];
+            client.GetStream().ReadExactly(answer);
+            Assert.Equal("OK", Encoding.UTF8.GetString(answer));
+        }
+
+        [Theory]
+        [InlineData(0)]
+        [InlineData(1)]
+        public async Task The_display_shows_a_status_and_its_cancel_reaches_the_service(int style)
+        {
+            using var xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp -screen 0 1280x800x24") { RedirectStandardOutput = true });
+            var display = ":" + xvfb.StandardOutput.ReadLine();
+            var cancelPort = 19011 + style * 10;
+            var service = new TcpListener(IPAddress.Loopback, cancelPort);
+            service.Start();
+            using var app = new ServiceProcess("003_QrCodeWin", "net48", "QrCodeWin.exe", s =>
+            {
+                s["QrAppConfig"]["PortListener"] = cancelPort - 1;
+                s["QrAppConfig"]["SecondScreenStyle"] = style;
+                s["QrAppConfig"]["ActiveTimeSecund"] = 3;
+            }, display);
+            try
+            {
+                app.WaitForLog("StartListeningQrCodeWin starting");
+                Thread.Sleep(500);
+                send(cancelPort - 1, 10, "To'lov kutilmoqda");
+                app.WaitForLog("showBarcode: http://127.0.0.1/checkout/inv-1");
+                app.WaitForLog("informerScreen showing");
+
+                var cancel = service.AcceptTcpClientAsync();
+                for (int i = 0; i < 20 && !cancel.IsCompleted; i++)
+                {
+                    Process.Start(new ProcessStartInfo("xdotool", "mousemove 640 500 click 1") { Environment = { ["DISPLAY"] = display } }).WaitForExit();
+                    await Task.WhenAny(cancel, Task.Delay(500));
+                }
+                Assert.True(cancel.IsCompleted, "no cancel reached the service");
+                using (var client = await cancel)
+                {
+                    var buffer = new byte[100];
+                    var read = await client.GetStream().ReadAsync(buffer);
+                    Assert.Equal("{\"invoiceId\":\"inv-1\"}", Encoding.UTF8.GetString(buffer, 0, read));
+                    await client.GetStream().WriteAsync(Encoding.UTF8.GetBytes("OK"));
+                }
+
+                send(cancelPort - 1, 251, "Payment failed");
+                app.WaitForLog("N: Payment failed");
+                for (int i = 0; i < 100 && !app.HasExited; i++)
+                    Thread.Sleep(200);
+                Assert.True(app.HasExited, "the display did not close when idle in a final state");
+            }
+            finally
+            {
+                service.Stop();
+                xvfb.Kill();
+            }
+        }
+    }
+}

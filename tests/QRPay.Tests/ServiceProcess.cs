@@ -25,7 +25,7 @@ namespace QRPay.Tests
         public static string Output(string part, string framework) =>
             Path.Combine(build.Parent.Parent.Parent.Parent.Parent.FullName, part, "bin", build.Parent.Name, framework);
 
-        public ServiceProcess(Action<JObject> configure) : this("009_QRPayAll", "net10.0", "QRPayAll.dll", configure)
+        public ServiceProcess(Action<JObject> configure) : this("009_QRPayAll", "net10.0", "QRPayAll.dll", s => { s["UpdateInfo"]["Url"] = ""; configure(s); })
         {
         }
 

@@ -1,7 +1,7 @@
 // Stand-ins for the outside servers that the project talks to, for runs and tests on this machine.
 // Each keeps its state in memory and computes its answers from what it was sent; each has /stub/...
 // calls for the run to play the customer. Start the ones needed, each on its own 127.0.0.1 port:
-//   dotnet stubs/bin/Debug/net10.0/Stubs.dll multicard=5101 fiscal=5102 dc=5103 terminal=5104 paymentinfo=5105 update=5106 rkeeper=5108
+//   dotnet stubs/bin/Debug/net10.0/Stubs.dll multicard=5101 fiscal=5102 dc=5103 terminal=5104 paymentinfo=5105 update=5106 payme=5107 rkeeper=5108
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
 using Stubs;
@@ -38,6 +38,7 @@ foreach (var stand in stands)
         case "paymentinfo": PaymentInfoStub.Map(routes); break;
         case "rkeeper": RKeeperStub.Map(routes); break;
         case "update": UpdateStub.Map(routes); break;
+        case "payme": PaymeStub.Map(routes); break;
         default: throw new ArgumentException("unknown stand-in " + stand.Key);
     }
 }

@@ -13,8 +13,35 @@ namespace QRPay.Tests
     /// <summary>
     /// The customer display (QrCodeWin, net48) under Mono on an Xvfb display of its own.
     /// </summary>
-    public class DisplayTests
+    public class DisplayTests : IClassFixture<DisplayTests.Xvfb>
     {
+        /// <summary>
+        /// One X display for the class's tests, ended with SIGTERM so that it cleans up after itself.
+        /// </summary>
+        public sealed class Xvfb : IDisposable
+        {
+            private readonly Process xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp -noreset -screen 0 1280x800x24") { RedirectStandardOutput = true });
+            public readonly string Display;
+
+            public Xvfb()
+            {
+                Display = ":" + xvfb.StandardOutput.ReadLine();
+            }
+
+            public void Dispose()
+            {
+                Process.Start("kill", xvfb.Id.ToString()).WaitForExit();
+                xvfb.WaitForExit(5000);
+            }
+        }
+
+        private readonly string display;
+
+        public DisplayTests(Xvfb xvfb)
+        {
+            display = xvfb.Display;
+        }
+
         static void send(int port, int status, string note) 
         {
             using var client = new TcpClient("127.0.0.1", port);
@@ -25,16 +52,9 @@ namespace QRPay.Tests
             Assert.Equal("OK", Encoding.UTF8.GetString(answer));
         }
 
-        static (Process xvfb, string display) startXvfb()
-        {
-            var xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp -screen 0 1280x800x24") { RedirectStandardOutput = true });
-            return (xvfb, ":" + xvfb.StandardOutput.ReadLine());
-        }
-
         [Fact]
         public async Task The_net48_service_shows_its_orders_through_the_display_plugin_whose_cancel_ends_the_order()
         {
-            var (xvfb, display) = startXvfb();
             using var stand = PaymentFlowTests.stubs(19400, "rkeeper=19408");
             using var service = new ServiceProcess("009_QRPayAll", "net48", "QRPayAll.exe", s =>
             {
@@ -46,30 +66,23 @@ namespace QRPay.Tests
                 s["Plugins"][1]["Setting"]["PaymentPorts"] = "[{\"Port\":19406,\"Type\":1,\"TimeOut\":60},{\"Port\":19407,\"Type\":130,\"TimeOut\":60}]";
                 s["Plugins"][2]["IsAccess"] = true;
             }, display);
-            try
-            {
-                service.WaitForLog("Port listener started: 19406", 90);
-                var http = new System.Net.Http.HttpClient { BaseAddress = new Uri("https://127.0.0.1:19408/") };
-                await http.PostAsync("stub/orders", new System.Net.Http.StringContent("{\"guid\":\"{PL-1}\",\"dishes\":[{\"id\":1001,\"quantity\":2000}]}", Encoding.UTF8, "application/json"));
-                var stubs = System.IO.Path.Combine(ServiceProcess.Output("stubs", "net10.0"), "Stubs.dll");
-                var till = Process.Start(new ProcessStartInfo("dotnet", stubs + " till 127.0.0.1:19406 AuthPay {PL-1} 1000") { RedirectStandardOutput = true });
+            service.WaitForLog("Port listener started: 19406", 90);
+            var http = new System.Net.Http.HttpClient { BaseAddress = new Uri("https://127.0.0.1:19408/") };
+            await http.PostAsync("stub/orders", new System.Net.Http.StringContent("{\"guid\":\"{PL-1}\",\"dishes\":[{\"id\":1001,\"quantity\":2000}]}", Encoding.UTF8, "application/json"));
+            var stubs = System.IO.Path.Combine(ServiceProcess.Output("stubs", "net10.0"), "Stubs.dll");
+            var till = Process.Start(new ProcessStartInfo("dotnet", stubs + " till 127.0.0.1:19406 AuthPay {PL-1} 1000") { RedirectStandardOutput = true });
 
-                var created = PaymentFlowTests.invoice(19400, "{PL-1}");
-                service.WaitForLog("showBarcode: " + created["checkout_url"]);
-                service.WaitForLog("informerScreen showing");
-                var answer = till.StandardOutput.ReadToEndAsync();
-                for (int i = 0; i < 20 && !answer.IsCompleted; i++)
-                {
-                    Process.Start(new ProcessStartInfo("xdotool", "mousemove 640 500 click 1") { Environment = { ["DISPLAY"] = display } }).WaitForExit();
-                    await Task.WhenAny(answer, Task.Delay(1000));
-                }
-                Assert.Contains("<OpResult>0</OpResult>", await answer);
-                service.WaitForLog("CancelCurrentOrder: " + created["uuid"]);
-            }
-            finally
+            var created = PaymentFlowTests.invoice(19400, "{PL-1}");
+            service.WaitForLog("showBarcode: " + created["checkout_url"]);
+            service.WaitForLog("informerScreen showing");
+            var answer = till.StandardOutput.ReadToEndAsync();
+            for (int i = 0; i < 20 && !answer.IsCompleted; i++)
             {
-                xvfb.Kill();
+                Process.Start(new ProcessStartInfo("xdotool", "mousemove 640 500 click 1") { Environment = { ["DISPLAY"] = display } }).WaitForExit();
+                await Task.WhenAny(answer, Task.Delay(1000));
             }
+            Assert.Contains("<OpResult>0</OpResult>", await answer);
+            service.WaitForLog("CancelCurrentOrder: " + created["uuid"]);
         }
 
         [Theory]
@@ -77,7 +90,6 @@ namespace QRPay.Tests
         [InlineData(1)]
         public async Task The_display_shows_a_status_and_its_cancel_reaches_the_service(int style)
         {
-            var (xvfb, display) = startXvfb();
             var cancelPort = 19011 + style * 10;
             var service = new TcpListener(IPAddress.Loopback, cancelPort);
             service.Start();
@@ -119,7 +131,6 @@ namespace QRPay.Tests
             finally
             {
                 service.Stop();
-                xvfb.Kill();
             }
         }
     }

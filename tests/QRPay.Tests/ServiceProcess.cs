@@ -3,6 +3,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using Xunit;
 
@@ -48,12 +49,23 @@ namespace QRPay.Tests
             if (display != null)
                 start.Environment["DISPLAY"] = display;
             process = Process.Start(start);
-            process.OutputDataReceived += (s, e) => { };
+            process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+            process.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
         }
 
         public bool HasExited => process.HasExited;
+
+        /// <summary>
+        /// The program's output too: Logger writes there when the log file is busy.
+        /// </summary>
+        private readonly StringBuilder output = new StringBuilder();
+
+        public string Printed
+        {
+            get { lock (output) return output.ToString(); }
+        }
 
         public string Log => Directory.Exists(Path.Combine(Folder, "Logs"))
             ? string.Join("\n", Directory.GetFiles(Path.Combine(Folder, "Logs"), "*.txt", SearchOption.AllDirectories).OrderBy(f => f).Select(f => File.ReadAllText(f)))
@@ -62,7 +74,7 @@ namespace QRPay.Tests
         public void WaitForLog(string text, int seconds = 30)
         {
             var until = DateTime.Now.AddSeconds(seconds);
-            while (!Log.Contains(text))
+            while (!Log.Contains(text) && !Printed.Contains(text))
             {
                 Assert.True(DateTime.Now < until && !process.HasExited, "no \"" + text + "\" in the log:\n" + Log);
                 Thread.Sleep(200);

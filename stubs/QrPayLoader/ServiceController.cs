@@ -29,9 +29,16 @@ namespace System.ServiceProcess
 
         private string program => command.Select(c => Path.Combine(folder, c)).FirstOrDefault(File.Exists);
 
-        private Process[] processes => Directory.GetDirectories("/proc").Select(d => Path.GetFileName(d))
-            .Where(id => id.All(char.IsDigit) && program != null && loads(id, program)).Select(id => { try { return Process.GetProcessById(int.Parse(id)); } catch { return null; } })
-            .Where(p => p != null).ToArray();
+        private Process[] processes
+        {
+            get
+            {
+                var file = program;
+                return file == null ? new Process[0] : Directory.GetDirectories("/proc").Select(d => Path.GetFileName(d))
+                    .Where(id => id.All(char.IsDigit) && loads(id, file)).Select(id => { try { return Process.GetProcessById(int.Parse(id)); } catch { return null; } })
+                    .Where(p => p != null).ToArray();
+            }
+        }
 
         private static bool loads(string id, string file)
         {

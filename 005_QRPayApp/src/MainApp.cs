@@ -230,6 +230,7 @@ namespace QRPay_App
                 secondScreenStyle.CloseMe();
             if (informerScreen != null)
                 informerScreen.CloseMe();
+            secondScreen = null; secondScreenStyle = null; informerScreen = null;
 
             IsWorking = false;
         }

@@ -65,24 +65,34 @@ namespace QRPay.Tests
                 s["Plugins"][1]["Setting"]["XmlInterfaceUrl"] = "localhost:19408";
                 s["Plugins"][1]["Setting"]["PaymentPorts"] = "[{\"Port\":19406,\"Type\":1,\"TimeOut\":60},{\"Port\":19407,\"Type\":130,\"TimeOut\":60}]";
                 s["Plugins"][2]["IsAccess"] = true;
+                s["Plugins"][2]["Setting"]["ActiveTimeSecund"] = 3;
             }, display);
             service.WaitForLog("Port listener started: 19406", 90);
             var http = new System.Net.Http.HttpClient { BaseAddress = new Uri("https://127.0.0.1:19408/") };
-            await http.PostAsync("stub/orders", new System.Net.Http.StringContent("{\"guid\":\"{PL-1}\",\"dishes\":[{\"id\":1001,\"quantity\":2000}]}", Encoding.UTF8, "application/json"));
             var stubs = System.IO.Path.Combine(ServiceProcess.Output("stubs", "net10.0"), "Stubs.dll");
-            var till = Process.Start(new ProcessStartInfo("dotnet", stubs + " till 127.0.0.1:19406 AuthPay {PL-1} 1000") { RedirectStandardOutput = true });
 
-            var created = PaymentFlowTests.invoice(19400, "{PL-1}");
-            service.WaitForLog("showBarcode: " + created["checkout_url"]);
-            service.WaitForLog("informerScreen showing");
-            var answer = till.StandardOutput.ReadToEndAsync();
-            for (int i = 0; i < 20 && !answer.IsCompleted; i++)
+            async Task cancelledOnTheDisplay(string guid)
             {
-                Process.Start(new ProcessStartInfo("xdotool", "mousemove 640 500 click 1") { Environment = { ["DISPLAY"] = display } }).WaitForExit();
-                await Task.WhenAny(answer, Task.Delay(1000));
+                await http.PostAsync("stub/orders", new System.Net.Http.StringContent("{\"guid\":\"" + guid + "\",\"dishes\":[{\"id\":1001,\"quantity\":2000}]}", Encoding.UTF8, "application/json"));
+                var till = Process.Start(new ProcessStartInfo("dotnet", stubs + " till 127.0.0.1:19406 AuthPay " + guid + " 1000") { RedirectStandardOutput = true });
+
+                var created = PaymentFlowTests.invoice(19400, guid);
+                service.WaitForLog("showBarcode: " + created["checkout_url"]);
+                var answer = till.StandardOutput.ReadToEndAsync();
+                for (int i = 0; i < 20 && !answer.IsCompleted; i++)
+                {
+                    Process.Start(new ProcessStartInfo("xdotool", "mousemove 640 500 click 1") { Environment = { ["DISPLAY"] = display } }).WaitForExit();
+                    await Task.WhenAny(answer, Task.Delay(1000));
+                }
+                Assert.Contains("<OpResult>0</OpResult>", await answer);
+                service.WaitForLog("InformerScreen btnCancel_Click " + created["uuid"]);
+                service.WaitForLog("CancelCurrentOrder: " + created["uuid"]);
             }
-            Assert.Contains("<OpResult>0</OpResult>", await answer);
-            service.WaitForLog("CancelCurrentOrder: " + created["uuid"]);
+
+            await cancelledOnTheDisplay("{PL-1}");
+            service.WaitForLog("SecondScreen Window_Closing");
+            service.WaitForOrderEnd(19401);
+            await cancelledOnTheDisplay("{PL-2}");
         }
 
         [Theory]

@@ -3,6 +3,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Xunit;
@@ -77,6 +78,28 @@ namespace QRPay.Tests
             while (!Log.Contains(text) && !Printed.Contains(text))
             {
                 Assert.True(DateTime.Now < until && !process.HasExited, "no \"" + text + "\" in the log:\n" + Log);
+                Thread.Sleep(200);
+            }
+        }
+
+        /// <summary>
+        /// Waits, as a till would, until the core has finished its last order: only then does its
+        /// cancel port skip a cancel for no invoice with "currentOrder=null".
+        /// </summary>
+        public void WaitForOrderEnd(int cancelPort)
+        {
+            var probe = "probe-" + Guid.NewGuid().ToString("N");
+            var until = DateTime.Now.AddSeconds(30);
+            while (true)
+            {
+                using (var client = new TcpClient("127.0.0.1", cancelPort))
+                {
+                    client.GetStream().Write(Encoding.UTF8.GetBytes("{\"invoiceId\":\"" + probe + "\"}"));
+                    client.GetStream().ReadExactly(new byte[2]);
+                }
+                if (Log.Contains("requested=" + probe + ", currentOrder=null") || Printed.Contains("requested=" + probe + ", currentOrder=null"))
+                    return;
+                Assert.True(DateTime.Now < until && !process.HasExited, "the last order did not end:\n" + Log);
                 Thread.Sleep(200);
             }
         }

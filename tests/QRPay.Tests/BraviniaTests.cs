@@ -96,7 +96,7 @@ namespace QRPay.Tests
             Assert.Contains("<AuthPayResponse", await answer);
             Assert.True((bool)JObject.Parse(await StubProcess.Http(18009).GetStringAsync("stub/z"))["open"]);
 
-            service.WaitForOrderEnd(18001);
+            service.WaitForOrderEnd(18000);
             Assert.Contains("<ConfPayResponse", await till(18006, "ConfPay", "{RK-1}", "1800"));
             var voided = await till(18006, "VoidPay", "{RK-1}", "1800");
             Assert.Contains("<VoidPayResponse", voided);

@@ -91,7 +91,7 @@ namespace QRPay.Tests
 
             await cancelledOnTheDisplay("{PL-1}");
             service.WaitForLog("SecondScreen Window_Closing");
-            service.WaitForOrderEnd(19401);
+            service.WaitForOrderEnd(19400);
             await cancelledOnTheDisplay("{PL-2}");
         }
 

@@ -56,13 +56,13 @@ namespace QRPay.Tests
             Assert.Equal((string)sale["QRCodeURL"], (string)invoice(17000, "fiscal-1")["fiscal_url"]);
             Assert.Contains((string)sale["QRCodeURL"], fiscalInfo(service, (string)created["uuid"]));
 
-            service.WaitForOrderEnd(17001);
+            service.WaitForOrderEnd(17000);
             play(17006, "stub/close-z");
             await payOrder(till, 17000, "fiscal-2", PaymentMethod.Rahmat);
             Assert.Equal(2, receipts(17006).Count);
             Assert.Equal(2, Regex.Matches(service.Log, "SendSaleReceipt->receipt-> " + invoice(17000, "fiscal-2")["uuid"]).Count);
 
-            service.WaitForOrderEnd(17001);
+            service.WaitForOrderEnd(17000);
             play(17006, "stub/time?value=" + DateTime.Now.AddHours(1).ToString("yyyy-MM-ddTHH:mm:ss"));
             await payOrder(till, 17000, "fiscal-3", PaymentMethod.Rahmat);
             service.WaitForLog("\"code\":36888");

@@ -52,7 +52,7 @@ namespace QRPay.Tests
 
         internal static void play(int port, string path) => Assert.True(StubProcess.Http(port).PostAsync(path, null).Result.IsSuccessStatusCode);
 
-        static void cancel(int basePort, string invoiceId)
+        internal static void cancel(int basePort, string invoiceId)
         {
             using var client = new TcpClient("127.0.0.1", basePort + 1);
             var request = Encoding.UTF8.GetBytes("{\"invoiceId\":\"" + invoiceId + "\"}");
@@ -107,20 +107,20 @@ namespace QRPay.Tests
             cancel(16100, first);
             Assert.Equal((int)PaymentStatus.Error, (int)JObject.Parse(await answer)["status"]);
 
-            service.WaitForOrderEnd(16101);
+            service.WaitForOrderEnd(16100);
             answer = till.NewOrder("rahmat-2", 2000, PaymentMethod.Rahmat);
             service.WaitForLog("reusing open invoice " + first);
             Assert.Equal(1, invoiceCount(16100, "rahmat-2"));
             play(16102, "stub/cancel/" + first);
             Assert.Equal((int)PaymentStatus.Error, (int)JObject.Parse(await answer)["status"]);
 
-            service.WaitForOrderEnd(16101);
+            service.WaitForOrderEnd(16100);
             answer = till.NewOrder("rahmat-2", 2000, PaymentMethod.Rahmat);
             var second = (string)invoice(16100, "rahmat-2", 1)["uuid"];
             play(16102, "stub/pay/" + second);
             Assert.Equal(second, (string)JObject.Parse(await answer)["uuid"]);
 
-            service.WaitForOrderEnd(16101);
+            service.WaitForOrderEnd(16100);
             await till.NewOrder("rahmat-2", 2000, PaymentMethod.Rahmat);
             service.WaitForLog("invoice " + second + " for order rahmat-2 is already paid");
             Assert.Equal(2, invoiceCount(16100, "rahmat-2"));
@@ -169,19 +169,19 @@ namespace QRPay.Tests
 
             Assert.Equal((int)PaymentStatus.Payed, (int)JObject.Parse(await till.NewOrder("card-1", 1000, PaymentMethod.PostTerminal))["status"]);
 
-            service.WaitForOrderEnd(16401);
+            service.WaitForOrderEnd(16400);
             play(16404, "stub/mode?value=decline");
             var declined = JObject.Parse(await till.NewOrder("card-2", 1000, PaymentMethod.PostTerminal));
             Assert.Equal((int)PaymentStatus.Error, (int)declined["status"]);
             Assert.Equal("Declined 1000", (string)declined["data"]);
 
-            service.WaitForOrderEnd(16401);
+            service.WaitForOrderEnd(16400);
             play(16404, "stub/mode?value=off");
             var missing = JObject.Parse(await till.NewOrder("card-3", 1000, PaymentMethod.PostTerminal));
             Assert.Equal((int)PaymentStatus.Error, (int)missing["status"]);
             Assert.Contains("Post-terminal aktiv holatda emas", (string)missing["data"]);
 
-            service.WaitForOrderEnd(16401);
+            service.WaitForOrderEnd(16400);
             play(16404, "stub/mode?value=hang");
             Assert.Equal((int)PaymentStatus.Rejected, (int)JObject.Parse(await till.NewOrder("card-4", 1000, PaymentMethod.PostTerminal))["status"]);
         }

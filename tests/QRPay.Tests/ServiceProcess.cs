@@ -3,7 +3,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Xunit;
@@ -72,10 +71,12 @@ namespace QRPay.Tests
             ? string.Join("\n", Directory.GetFiles(Path.Combine(Folder, "Logs"), "*.txt", SearchOption.AllDirectories).OrderBy(f => f).Select(f => File.ReadAllText(f)))
             : "";
 
+        private bool Shows(string text) => Log.Contains(text) || Printed.Contains(text);
+
         public void WaitForLog(string text, int seconds = 30)
         {
             var until = DateTime.Now.AddSeconds(seconds);
-            while (!Log.Contains(text) && !Printed.Contains(text))
+            while (!Shows(text))
             {
                 Assert.True(DateTime.Now < until && !process.HasExited, "no \"" + text + "\" in the log:\n" + Log);
                 Thread.Sleep(200);
@@ -84,20 +85,16 @@ namespace QRPay.Tests
 
         /// <summary>
         /// Waits, as a till would, until the core has finished its last order: only then does its
-        /// cancel port skip a cancel for no invoice with "currentOrder=null".
+        /// cancel port (basePort + 1) skip a cancel for no invoice with "currentOrder=null".
         /// </summary>
-        public void WaitForOrderEnd(int cancelPort)
+        public void WaitForOrderEnd(int basePort)
         {
             var probe = "probe-" + Guid.NewGuid().ToString("N");
             var until = DateTime.Now.AddSeconds(30);
             while (true)
             {
-                using (var client = new TcpClient("127.0.0.1", cancelPort))
-                {
-                    client.GetStream().Write(Encoding.UTF8.GetBytes("{\"invoiceId\":\"" + probe + "\"}"));
-                    client.GetStream().ReadExactly(new byte[2]);
-                }
-                if (Log.Contains("requested=" + probe + ", currentOrder=null") || Printed.Contains("requested=" + probe + ", currentOrder=null"))
+                PaymentFlowTests.cancel(basePort, probe);
+                if (Shows("requested=" + probe + ", currentOrder=null"))
                     return;
                 Assert.True(DateTime.Now < until && !process.HasExited, "the last order did not end:\n" + Log);
                 Thread.Sleep(200);

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using QRPay_Base.Enums;
 using System;
-using System.Text;
 using System.Threading.Tasks;
 using WebApiLibrary;
 using WebApiLibrary.Interfaces;
@@ -31,12 +30,7 @@ namespace QRPay.Tests
             till.Auth = "till-secret";
             var answer = till.NewOrder("order-1", 1500, PaymentMethod.DC);
             service.WaitForLog("DCService->CreateReciept");
-            using (var cancel = new System.Net.Sockets.TcpClient("127.0.0.1", 15211))
-            {
-                var request = Encoding.UTF8.GetBytes("{\"invoiceId\":\"order-1\"}");
-                cancel.GetStream().Write(request, 0, request.Length);
-                cancel.GetStream().Read(new byte[2], 0, 2);
-            }
+            PaymentFlowTests.cancel(15210, "order-1");
             Assert.Equal((int)PaymentStatus.Error, (int)JObject.Parse(await answer)["status"]);
             Assert.Equal((int)PaymentStatus.Error, (int)(await till.Status("order-1", 1500))["status"]);
         }

@@ -27,6 +27,7 @@ namespace Stubs
         static readonly ConcurrentDictionary<string, Invoice> invoices = new();
         static readonly ConcurrentDictionary<string, bool> tokens = new();
         static long made;
+        static bool refuseTokens;
 
         static IResult ok(JsonNode data) => Results.Json(new JsonObject { ["success"] = true, ["data"] = data });
         static IResult error(int status, string code, string details) =>
@@ -35,7 +36,7 @@ namespace Stubs
         static bool authorized(HttpContext http)
         {
             var auth = http.Request.Headers.Authorization.ToString();
-            return auth.StartsWith("Bearer ") && tokens.ContainsKey(auth.Substring(7));
+            return !refuseTokens && auth.StartsWith("Bearer ") && tokens.ContainsKey(auth.Substring(7));
         }
 
         static IResult withInvoice(HttpContext http, string uuid, string kind, Func<Invoice, IResult> action)
@@ -124,6 +125,7 @@ namespace Stubs
                 return Results.Ok();
             });
             routes.MapPost("/stub/expire-tokens", () => { tokens.Clear(); return Results.Ok(); });
+            routes.MapPost("/stub/refuse-tokens", (bool value) => { refuseTokens = value; return Results.Ok(); });
             routes.MapGet("/stub/invoices", () => Results.Json(new JsonArray(invoices.Values.OrderBy(i => i.seq).Select(i =>
             {
                 var o = i.Order(); o["kind"] = i.kind; o["guid"] = i.guid; o["items"] = i.items?.DeepClone(); return (JsonNode)o;

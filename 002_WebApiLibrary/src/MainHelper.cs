@@ -2,6 +2,7 @@ using QRPay_Base.Enums;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using WebApiLibrary.Interfaces;
 
 namespace WebApiLibrary
@@ -25,6 +26,7 @@ namespace WebApiLibrary
 
         public static PaymentStatus CurrentStatus
         {
+            [MethodImpl(MethodImplOptions.Synchronized)]
             get
             {
                 if (paymentStatus == PaymentStatus.process)
@@ -37,6 +39,7 @@ namespace WebApiLibrary
                 }
                 return paymentStatus;
             }
+            [MethodImpl(MethodImplOptions.Synchronized)]
             set
             {
                 paymentStatus = value;
@@ -44,8 +47,13 @@ namespace WebApiLibrary
             }
         }
         
+        /// <summary>
+        /// Requests and the core's status callbacks come on many threads: the methods below take
+        /// turns on the class's lock.
+        /// </summary>
         static Dictionary<string, InvoiceResultInfo> paymentInfos = new Dictionary<string, InvoiceResultInfo>();
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static InvoiceResultInfo GetStatus(string id)
         {
             var value = new InvoiceResultInfo(id, PaymentStatus.error);
@@ -76,6 +84,7 @@ namespace WebApiLibrary
             return value;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void SetStatus(string id, InvoiceResultInfo status, bool sendMainApp = false)
         {
             if (string.IsNullOrEmpty(id))
@@ -119,6 +128,7 @@ namespace WebApiLibrary
             statusChanged = DateTime.Now;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void SetLastStatus(PaymentStatus status)
         {
             var item = paymentInfos.LastOrDefault();

@@ -9,6 +9,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
+using System.Text.RegularExpressions;
 using System.Threading;
 using static QRPay.Helpers.Logger;
 
@@ -73,8 +74,8 @@ namespace QrCodeWin
         private static AppConfig GetAppConfig()
         {
             // Settings are read from the folder above an "\App" subfolder, e.g. base "C:\Pay\App\"
-            // becomes "C:\Pay\appsettings.json".
-            string appsettingPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory.Replace("\\App", ""),"appsettings.json");
+            // becomes "C:\Pay\appsettings.json"; only that last folder is dropped.
+            string appsettingPath = Path.Combine(Regex.Replace(AppDomain.CurrentDomain.BaseDirectory, @"\\App\\?$", ""),"appsettings.json");
             Logger.Log("QrCodewin appsetting: path"+ appsettingPath);
             using (StreamReader r = new StreamReader(appsettingPath))
             {
@@ -91,7 +92,7 @@ namespace QrCodeWin
         }
         private static MultyCardConfig GetMulticardConfig()
         {
-            string appsettingPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory.Replace("\\App", ""), "appsettings.json");
+            string appsettingPath = Path.Combine(Regex.Replace(AppDomain.CurrentDomain.BaseDirectory, @"\\App\\?$", ""), "appsettings.json");
             Logger.Log("MultyCardConfig appsetting: path" + appsettingPath);
             using (StreamReader r = new StreamReader(appsettingPath))
             {
@@ -118,7 +119,16 @@ namespace QrCodeWin
                 // starts.
                 proc.Verb = "runas";
                 proc.Arguments = "restart";
-                Process.Start(proc);
+                try
+                {
+                    Process.Start(proc);
+                }
+                catch (Exception ex)
+                {
+                    // The elevation was refused: there is no copy to hand over to, and asking
+                    // again would only repeat the prompt.
+                    Logger.Log("QrCodeWin: elevation refused", ex);
+                }
                 // This process ends at once, so only the elevated copy goes on to read settings
                 // and start the app.
                 Environment.Exit(0);

@@ -164,14 +164,23 @@ namespace QRPay_App
             }
         }
 
+        /// <summary>
+        /// Set while a window thread is making the screens, so that a second status arriving before
+        /// it has assigned them does not open another window.
+        /// </summary>
+        bool isScreenOpening;
         bool isShowWindow(QrAppModel model = null)
         {
             try
             {
                 Logger.Log($"Second screen is " + ((secondScreen != null || secondScreenStyle != null) ? "not null" : "null"));
-                if (secondScreen != null || secondScreenStyle != null)
+                lock (this)
                 {
-                    return false;
+                    if (secondScreen != null || secondScreenStyle != null || isScreenOpening)
+                    {
+                        return false;
+                    }
+                    isScreenOpening = true;
                 }
                 Thread td = new Thread(new ThreadStart(() =>
                 {
@@ -188,6 +197,7 @@ namespace QRPay_App
                             secondScreen = new SecondScreenForm(model, this);
                             secondScreenStyle = null;
                         }
+                        isScreenOpening = false;
                         if (!AppConfig.Instance.IsHideQrCodeForm)
                         {
                             if (secondScreen != null)
@@ -208,6 +218,7 @@ namespace QRPay_App
                     }
                     catch (Exception ex)
                     {
+                        isScreenOpening = false;
                         Logger.Log($"QRPay_App isShowWindow error", ex);
                     }
                 }));

@@ -72,7 +72,8 @@ namespace QrPayLoader
                     var extractPath = AppDomain.CurrentDomain.BaseDirectory;
                     // FileMode.OpenOrCreate creates an empty file when the path does not exist.
                     // Opening that file as an archive then throws, and the inner catch handles it.
-                    using (ZipArchive archive = new ZipArchive(new FileStream(zipPath, FileMode.OpenOrCreate)))
+                    using (FileStream stream = new FileStream(zipPath, FileMode.OpenOrCreate))
+                    using (ZipArchive archive = new ZipArchive(stream))
                     {
                         archive.ExtractToDirectory(extractPath, true);
                     }

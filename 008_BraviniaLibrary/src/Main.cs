@@ -64,11 +64,11 @@ namespace BraviniaLibrary
             }
             catch (Exception ex)
             {
-                // Failure is logged and Start is retried after one second with no limit, so a
-                // config that always fails recurses until the stack overflows.
+                // Failure is logged and Start is retried after one second with no limit, each
+                // time on a new thread, so a config that always fails does not deepen the stack.
                 Logger.Log("Start", ex, true);
                 Thread.Sleep(1000);
-                Start(configJson);
+                new Thread(() => Start(configJson)).Start();
             }
         }
 

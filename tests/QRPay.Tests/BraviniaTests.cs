@@ -3,9 +3,12 @@ using BraviniaLibrary.Models;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 using static QRPay.Tests.PaymentFlowTests;
@@ -109,6 +112,17 @@ namespace QRPay.Tests
         }
 
         [Fact]
+        public void Close_stops_the_listener_for_good()
+        {
+            var listener = new QRPay.Helpers.BraviniaAuthListener(new BraviniaLibrary.Models.AppModels.BraviniaConfig { PortListener = 18206, PaymentPorts = "[]" });
+            listener.Start();
+            new TcpClient("127.0.0.1", 18206).Close();
+            listener.Close();
+            Thread.Sleep(2500);
+            Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", 18206));
+        }
+
+        [Fact]
         public async Task A_partial_payment_is_refused_and_an_unpaid_one_times_out()
         {
             using var stand = stubs(18100, "rkeeper=18108");
@@ -119,6 +133,16 @@ namespace QRPay.Tests
             var partial = await till(18106, "AuthPay", "{RK-2}", "1000");
             Assert.Contains("<OpResult>0</OpResult>", partial);
             Assert.Contains("Смешанная оплата отключена", partial);
+            using (var split = new TcpClient("127.0.0.1", 18106))
+            {
+                var parts = new[] { "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<AuthPay version=\"1\">\n<ActionID>7</ActionID>\n<Order guid=\"{RK-2}\"/>\n", "<MyPay myAmount=\"1000\"/>\n</AuthPay>" };
+                foreach (var part in parts)
+                {
+                    split.GetStream().Write(Encoding.UTF8.GetBytes(part));
+                    await Task.Delay(50);
+                }
+                Assert.Contains("Смешанная оплата отключена", await new StreamReader(split.GetStream()).ReadToEndAsync());
+            }
             Assert.DoesNotContain("New amount", service.Log);
 
             var unpaid = await till(18106, "AuthPay", "{RK-2}", "1800");

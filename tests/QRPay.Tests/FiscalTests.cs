@@ -51,7 +51,7 @@ namespace QRPay.Tests
             var sale = (JObject)receipts(17006).Single();
             Assert.Equal("Api.SendSaleReceipt", (string)sale["Method"]);
             Assert.Equal(1500, (int)sale["Receipt"]["ReceivedCard"]);
-            Assert.Equal(JToken.Parse("{\"Name\":\"Tea\",\"Amount\":1000,\"Price\":1500,\"SPIC\":\"10101001001000000\",\"PackageCode\":\"1500\",\"VAT\":12}"),
+            Assert.Equal(JToken.Parse("{\"Name\":\"Tea\",\"Amount\":1000,\"Price\":1500,\"SPIC\":\"10101001001000000\",\"PackageCode\":\"1500\",\"VAT\":161}"),
                 new JObject(((JObject)sale["Receipt"]["Items"][0]).Properties().Where(p => new[] { "Name", "Amount", "Price", "SPIC", "PackageCode", "VAT" }.Contains(p.Name))), JToken.EqualityComparer);
             Assert.Equal((string)sale["QRCodeURL"], (string)invoice(17000, "fiscal-1")["fiscal_url"]);
             Assert.Contains((string)sale["QRCodeURL"], fiscalInfo(service, (string)created["uuid"]));
@@ -108,7 +108,12 @@ namespace QRPay.Tests
             var write = fiscal.CreateCommand();
             write.CommandText = version == 0 ? "UPDATE transactions SET qrcode_url = $url" : "UPDATE FiscalizedOrders SET QRCodeURL = $url";
             write.Parameters.AddWithValue("$url", url);
+            play(basePort + 2, "stub/refuse-tokens?value=true");
             write.ExecuteNonQuery();
+            service.WaitForLog("SetFiscalReciept: ");
+            await Task.Delay(1000);
+            Assert.True(string.IsNullOrEmpty(fiscalInfo(service, (string)created["uuid"])));
+            play(basePort + 2, "stub/refuse-tokens?value=false");
             for (int i = 0; i < 200 && fiscalInfo(service, (string)created["uuid"]) != url; i++)
                 await Task.Delay(200);
             Assert.Equal(url, fiscalInfo(service, (string)created["uuid"]));
@@ -123,6 +128,7 @@ namespace QRPay.Tests
                 context.Database.Migrate();
                 context.Payments.RemoveRange(context.Payments);
                 context.Payments.Add(new Payment { InvoiceId = "old", OrderId = "old", CreateDate = DateTime.Now.AddDays(-8), Status = QRPayLib.Enums.PayStatus.Confirmed });
+                context.Payments.Add(new Payment { InvoiceId = "old-sent", OrderId = "old", CreateDate = DateTime.Now.AddDays(-8), Status = QRPayLib.Enums.PayStatus.Confirmed, IsSended = true });
                 context.SaveChanges();
             }
             var repository = new PaymentRepository();
@@ -135,11 +141,13 @@ namespace QRPay.Tests
             new PaymentInfoSender(new AppSetting { CashId = 7, StoreId = 3, PaymentInfoUrl = "http://127.0.0.1:17305/" }).SendData();
 
             var sent = JArray.Parse(StubProcess.Http(17305).GetStringAsync("stub/payments").Result);
-            Assert.Equal(new[] { "confirmed-1" }, sent.Select(p => (string)p["InvoiceId"]));
-            Assert.Equal((7, "3", 4200), ((int)sent[0]["CashId"], (string)sent[0]["StoreId"], (int)sent[0]["Amount"]));
+            Assert.Equal(new[] { "old", "confirmed-1" }, sent.Select(p => (string)p["InvoiceId"]).OrderByDescending(i => i));
+            var confirmed = sent.Single(p => (string)p["InvoiceId"] == "confirmed-1");
+            Assert.Equal((7, "3", 4200), ((int)confirmed["CashId"], (string)confirmed["StoreId"], (int)confirmed["Amount"]));
             using var check = new QRContext();
             Assert.True(check.Payments.AsQueryable().Single(p => p.InvoiceId == "confirmed-1").IsSended);
-            Assert.False(check.Payments.AsQueryable().Any(p => p.InvoiceId == "old"));
+            Assert.True(check.Payments.AsQueryable().Single(p => p.InvoiceId == "old").IsSended);
+            Assert.False(check.Payments.AsQueryable().Any(p => p.InvoiceId == "old-sent"));
         }
     }
 }

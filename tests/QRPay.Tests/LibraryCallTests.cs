@@ -4,6 +4,7 @@ using QRPayLib.Services.PaymeService.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace QRPay.Tests
@@ -91,6 +92,18 @@ namespace QRPay.Tests
             Assert.Equal((1, 0), ((int)invoices.Single(i => (string)i["uuid"] == toCancel)["canceled"], (int)invoices.Single(i => (string)i["uuid"] == toCancel)["paid"]));
             Assert.Equal(1, (int)invoices.Single(i => (string)i["uuid"] == toPay)["paid"]);
             Assert.Equal(1, (int)invoices.Single(i => (string)i["uuid"] == uzQr)["canceled"]);
+        }
+
+        [Fact]
+        public void A_token_that_the_api_keeps_refusing_is_renewed_once_and_the_call_fails()
+        {
+            using var stand = new StubProcess("multicard=19311");
+            var app = new QRPay_App.Services.MulticardApiService(new QRPay_App.Services.MultyCardConfig { Url = "http://127.0.0.1:19311/", ApplicationId = "app", Secret = "secret" });
+            var lib = new QRPayLib.Services.MulticardService.MulticardApiService(new QRPayLib.Services.MulticardService.MultyCardConfig { Url = "http://127.0.0.1:19311/", ApplicationId = "app", Secret = "secret" });
+            Assert.True(StubProcess.Http(19311).PostAsync("stub/refuse-tokens?value=true", null).Result.IsSuccessStatusCode);
+
+            Assert.True(Task.Run(() => Assert.StartsWith("Unauthorized", Assert.Throws<Exception>(() => app.CancelRequest("any")).Message)).Wait(20000));
+            Assert.True(Task.Run(() => Assert.StartsWith("Unauthorized", Assert.Throws<Exception>(() => lib.RecieptStatus("any")).Message)).Wait(20000));
         }
     }
 }

@@ -2,8 +2,10 @@ using Microsoft.Data.Sqlite;
 using Newtonsoft.Json.Linq;
 using QRPay_Base.Enums;
 using QRPayLib.Services.MulticardService;
+using QRPayLib.Services.PostTerminalService;
 using QRPayLib.Services.UzQrService;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -184,6 +186,20 @@ namespace QRPay.Tests
             service.WaitForOrderEnd(16400);
             play(16404, "stub/mode?value=hang");
             Assert.Equal((int)PaymentStatus.Rejected, (int)JObject.Parse(await till.NewOrder("card-4", 1000, PaymentMethod.PostTerminal))["status"]);
+
+            play(16404, "stub/mode?value=approve");
+            var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            CultureInfo.CurrentCulture = comma;
+            Assert.Equal("Approved 15.5", new PostTerminalApiService("http://127.0.0.1:16404/", 5).CreateReciept(15.5m, "").DESCRIPTION);
+        }
+
+        [Fact]
+        public void The_invoice_asks_for_what_the_till_has_left_unpaid()
+        {
+            var detail = new OrderDetail();
+            detail.Fill(new QRPay_Base.Models.OrderInfo { orderSum = 100000, paid = 40000, unpaidSum = 60000, items = new(), discounts = new(), employee = new(), table = new(), cashdesk = new() });
+            Assert.Equal(60000, detail.unpaidSum);
         }
 
         [Fact]
@@ -202,6 +218,13 @@ namespace QRPay.Tests
             for (int i = 0; i < 50 && !(await StubProcess.Http(16504).GetStringAsync("stub/told")).Contains("success " + created["checkout_url"]); i++)
                 await Task.Delay(200);
             Assert.Contains("success " + created["checkout_url"], await StubProcess.Http(16504).GetStringAsync("stub/told"));
+
+            service.WaitForOrderEnd(16500);
+            play(16504, "stub/mode?value=off");
+            answer = till.NewOrder("both-2", 2500, PaymentMethod.Both);
+            service.WaitForLog("Post-terminal not access");
+            play(16502, "stub/pay/" + invoice(16500, "both-2")["uuid"]);
+            Assert.Equal((int)PaymentStatus.Payed, (int)JObject.Parse(await answer)["status"]);
         }
     }
 }

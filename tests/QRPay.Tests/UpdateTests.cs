@@ -90,6 +90,8 @@ namespace QRPay.Tests
                 Assert.Equal(settings, File.ReadAllText(Path.Combine(folder, "appsettings.json")));
                 Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "outside-" + Path.GetFileName(folder) + ".txt")));
                 service.WaitForLog("QrPayLoader service started");
+                for (int i = 0; i < 100 && Regex.Matches(service.Log, "Main start").Count < 2; i++)
+                    Thread.Sleep(200);
                 Assert.Equal(2, Regex.Matches(service.Log, "Main start").Count);
 
                 stopService(folder);

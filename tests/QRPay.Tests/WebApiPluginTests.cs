@@ -45,6 +45,7 @@ namespace QRPay.Tests
             await Task.Delay(1000);
             Assert.Contains("активный заказ", await till.NewOrder("order-3", 1500, PaymentMethod.None));
             Assert.Equal((int)PaymentStatus.connectionTimeOut, (int)JObject.Parse(await first)["status"]);
+            Assert.Equal((int)PaymentStatus.connectionTimeOut, (int)(await till.Status("order-2", 1500))["status"]);
         }
 
         [Fact]

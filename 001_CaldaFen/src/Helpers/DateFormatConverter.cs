@@ -23,7 +23,7 @@ namespace CaldaFen.Helpers
             if (value is DateTime)
             {
                 DateTime d = (DateTime)value;
-                writer.WriteValue(d.ToString(_dateFormat));
+                writer.WriteValue(d.ToString(_dateFormat, System.Globalization.CultureInfo.InvariantCulture));
             }
         }
 

@@ -40,7 +40,7 @@ namespace WebApiLibrary.Controllers
                 }
 
                 var result1 = new InvoiceResultInfo(model.Detail.guid, PaymentStatus.connectionTimeOut);
-                MainHelper.SetStatus(result1.uuid, result1);
+                MainHelper.SetStatus(model.Detail.guid + model.Amount.ToString(), result1);
                 return Ok(result1);
             }
             catch (Exception ex)

@@ -178,9 +178,9 @@ namespace QRPay_App.Forms
                     // as-is. Anything else is encoded into a new QR code.
                     if (!TryGetBitmapFromBase64(url, out Bitmap qrCodeImage))
                     {
-                        QRCodeGenerator qrGenerator = new QRCodeGenerator();
-                        QRCodeData qrCodeData = qrGenerator.CreateQrCode(url, QRCodeGenerator.ECCLevel.Q);
-                        QRCoder.QRCode qrCode = new QRCoder.QRCode(qrCodeData);
+                        using QRCodeGenerator qrGenerator = new QRCodeGenerator();
+                        using QRCodeData qrCodeData = qrGenerator.CreateQrCode(url, QRCodeGenerator.ECCLevel.Q);
+                        using QRCoder.QRCode qrCode = new QRCoder.QRCode(qrCodeData);
 
                         string barcodeColorAsHex = AppConfig.Instance.BarcodeColor;
                         // An empty barcode colour falls back to the app colour. The background
@@ -198,7 +198,9 @@ namespace QRPay_App.Forms
                         qrCodeImage = qrCode.GetGraphic(50, appColor, appBackColor, true);                        
                     }
 
+                    var previous = imgInfo.Image;
                     imgInfo.Image = qrCodeImage;
+                    previous?.Dispose();
                     currentStatus = PaymentStatus.Qr;
                     showViewByType(PaymentStatus.Qr);
 
@@ -254,6 +256,7 @@ namespace QRPay_App.Forms
         private void SecondScreenForm_FormClosing(object sender, FormClosingEventArgs e)
         {
             Helpers.Logger.Log($"SecondScreen Window_Closing");
+            timer?.Dispose();
         }
 
         private void startTimer()
@@ -386,16 +389,14 @@ namespace QRPay_App.Forms
             try
             {
                 StringBuilder stringBuilder = new StringBuilder();
-                if (error.InnerException == null)
-                {
-                    stringBuilder.AppendLine(error.Message);
-                }
-                // This walks the inner-exception chain, writing one message per line.
+                // This walks the inner-exception chain, writing one message per line, the
+                // innermost last.
                 while (error.InnerException != null)
                 {
                     stringBuilder.AppendLine(error.Message);
                     error = error.InnerException;
                 }
+                stringBuilder.AppendLine(error.Message);
                 return stringBuilder.ToString();
             }
             catch (Exception e)
@@ -474,6 +475,7 @@ namespace QRPay_App.Forms
             // The form is moved and resized only when the target screen's left edge differs from
             // leftScreen. Otherwise, each timer tick returns without touching the window.
             if (leftScreen == screen.WorkingArea.Left) return screen;
+            leftScreen = screen.WorkingArea.Left;
 
             this.InvokeIfRequired(c =>
             {

@@ -194,9 +194,9 @@ namespace QRPay_App.Forms
                     Bitmap bitmap;
                     if (!TryGetBitmapFromBase64(url, out bitmap))
                     {
-                        QRCodeGenerator qrGenerator = new QRCodeGenerator();
-                        QRCodeData qrCodeData = qrGenerator.CreateQrCode(url, QRCodeGenerator.ECCLevel.Q);
-                        QRCode qrCode = new QRCode(qrCodeData);
+                        using QRCodeGenerator qrGenerator = new QRCodeGenerator();
+                        using QRCodeData qrCodeData = qrGenerator.CreateQrCode(url, QRCodeGenerator.ECCLevel.Q);
+                        using QRCode qrCode = new QRCode(qrCodeData);
                         // The foreground falls back from BarcodeColor to AppColor, and the
                         // background from BarcodeBackColor to AppColor. Both are parsed as HTML
                         // colour strings.
@@ -214,7 +214,9 @@ namespace QRPay_App.Forms
                         // Image control then scales it down uniformly into the square scan area.
                         bitmap = qrCode.GetGraphic(50, color, colorBack, true);
                     }
-                    imgInfo.Source = getBitmap(bitmap);
+                    // getBitmap copies the pixels, so the GDI bitmap is released after it.
+                    using (bitmap)
+                        imgInfo.Source = getBitmap(bitmap);
                     currentStatus = PaymentStatus.Request;
                     showViewByType(PaymentStatus.Request);
                 }
@@ -254,7 +256,8 @@ namespace QRPay_App.Forms
 
                 // Copying into a new Bitmap gives an image that does not depend on the decoded
                 // Image object.
-                System.Drawing.Image image = System.Drawing.Image.FromStream(new MemoryStream(Convert.FromBase64String(base64Data)));
+                using MemoryStream stream = new MemoryStream(Convert.FromBase64String(base64Data));
+                using System.Drawing.Image image = System.Drawing.Image.FromStream(stream);
                 bitmap = new Bitmap(image);
                 return true;
             }
@@ -301,6 +304,7 @@ namespace QRPay_App.Forms
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             Logger.Log("SecondScreen Window_Closing");
+            timer?.Dispose();
         }
 
         /// <summary>
@@ -440,15 +444,13 @@ namespace QRPay_App.Forms
             try
             {
                 StringBuilder sb = new StringBuilder();
-                // With no inner exception only the top message is written. Otherwise each message
-                // in the chain is appended, one per line, while it still has an inner exception.
-                if (error.InnerException == null)
-                    sb.AppendLine(error.Message);
+                // Each message in the chain is appended, one per line, the innermost last.
                 while (error.InnerException != null)
                 {
                     sb.AppendLine(error.Message);
                     error = error.InnerException;
                 }
+                sb.AppendLine(error.Message);
                 return sb.ToString();
             }
             catch (Exception e)
@@ -566,6 +568,7 @@ namespace QRPay_App.Forms
             // nothing has changed.
             if (leftScreen == screen.WorkingArea.Left)
                 return screen;
+            leftScreen = screen.WorkingArea.Left;
 
             this.InvokeIfRequired(c =>
             {

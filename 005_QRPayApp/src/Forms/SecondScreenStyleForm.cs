@@ -194,9 +194,9 @@ namespace QRPay_App.Forms
                     // does not decode as an image becomes a QR code.
                     if (!TryGetBitmapFromBase64(url, out Bitmap bmp))
                     {
-                        QRCodeGenerator qrGenerator = new QRCodeGenerator();
-                        QRCodeData qrCodeData = qrGenerator.CreateQrCode(url, QRCodeGenerator.ECCLevel.Q);
-                        QRCoder.QRCode qrCode = new QRCoder.QRCode(qrCodeData);
+                        using QRCodeGenerator qrGenerator = new QRCodeGenerator();
+                        using QRCodeData qrCodeData = qrGenerator.CreateQrCode(url, QRCodeGenerator.ECCLevel.Q);
+                        using QRCoder.QRCode qrCode = new QRCoder.QRCode(qrCodeData);
                         string barcodeColor = AppConfig.Instance.BarcodeColor;
                         // If a barcode colour is unset, AppColor is used. When both the foreground
                         // and background fall back to AppColor, the code is drawn in a single
@@ -218,7 +218,9 @@ namespace QRPay_App.Forms
                         // down.
                         bmp = qrCode.GetGraphic(50, color, colorBack, true);
                     }
+                    var previous = imgInfo.Image;
                     imgInfo.Image = bmp;
+                    previous?.Dispose();
                     currentStatus = PaymentStatus.Sale;
                     showViewByType(PaymentStatus.Sale);
                 }
@@ -261,7 +263,7 @@ namespace QRPay_App.Forms
                 byte[] bytes = Convert.FromBase64String(base64Content);
                 using (MemoryStream ms = new MemoryStream(bytes))
                 {
-                    Image image = Image.FromStream(ms);
+                    using Image image = Image.FromStream(ms);
                     // The image is copied into a new Bitmap because an image loaded from a stream
                     // needs that stream to stay open, and this stream is disposed.
                     bitmap = new Bitmap(image);
@@ -445,7 +447,7 @@ namespace QRPay_App.Forms
                 string imageFilename = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AppConfig.Instance.AppLogo);
                 if (File.Exists(imageFilename))
                 {
-                    var bmp = new Bitmap(imageFilename);
+                    using var bmp = new Bitmap(imageFilename);
                     // The logo is never taller than the caption band, and it is anchored to the
                     // band's bottom edge.
                     if (bmp.Height < gridCaption.Height)
@@ -522,6 +524,7 @@ namespace QRPay_App.Forms
             {
                 return screen;
             }
+            leftScreen = screen.WorkingArea.Left;
 
             this.InvokeIfRequired(x =>
             {
@@ -579,6 +582,7 @@ namespace QRPay_App.Forms
             {
                 try
                 {
+                    timer?.Dispose();
                     this.Close();
                 }
                 catch (Exception ex)

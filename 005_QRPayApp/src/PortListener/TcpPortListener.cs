@@ -93,6 +93,9 @@ namespace QRPay_App.PortListener
             {
                 byte[] bytes = new byte[10000000];
                 int i = client.Receive(bytes);
+                // A message sent in several segments: the rest follows at once.
+                while (i > 0 && i < bytes.Length && client.Poll(200000, SelectMode.SelectRead) && client.Available > 0)
+                    i += client.Receive(bytes, i, bytes.Length - i, SocketFlags.None);
                 byte[] res = new byte[i];
                 for (int j = 0; j < i; j++)
                 {

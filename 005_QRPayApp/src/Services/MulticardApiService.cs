@@ -20,67 +20,68 @@ namespace QRPay_App.Services
             this.config = config;
         }
 
-        public BaseResponse<InfoModel> CancelRequest(string uuid)
+        public BaseResponse<InfoModel> CancelRequest(string uuid, bool isRetry = false)
         {
-            var client = GetClient();
+            using var client = GetClient();
             var model = new { };
-            var res = client.PostAsync($"/tips/store/{config.StoreId}/order/cancel/{uuid}", getContent(model)).GetAwaiter().GetResult();
+            using var res = client.PostAsync($"/tips/store/{config.StoreId}/order/cancel/{uuid}", getContent(model)).GetAwaiter().GetResult();
             Logger.Log($"CancelRequest: /tips/store/{config.StoreId}/order/cancel/{uuid}");
             if (res.IsSuccessStatusCode)
             {
                 var data = res.Content.ReadAsStringAsync().GetAwaiter().GetResult();
                 return JsonConvert.DeserializeObject<BaseResponse<InfoModel>>(data);
             }
-            if (res.StatusCode == HttpStatusCode.Unauthorized)
+            // A 401 renews the token and repeats the call once; a second 401 is thrown below.
+            if (res.StatusCode == HttpStatusCode.Unauthorized && !isRetry)
             {
                 GetToken();
-                return CancelRequest(uuid);
+                return CancelRequest(uuid, true);
             }
             Logger.Log("MulticardApiService->CancelPayment: " + res);
             throw GetException(res, true);
         }
 
 
-        public bool CancelUzQrInvoice(string uuid)
+        public bool CancelUzQrInvoice(string uuid, bool isRetry = false)
         {
-            var client = GetClient();
+            using var client = GetClient();
             var model = new { };
-            var res = client.PostAsync($"/tips/store/{config.StoreId}/order/qronline/{uuid}/cancel", getContent(model)).GetAwaiter().GetResult();
+            using var res = client.PostAsync($"/tips/store/{config.StoreId}/order/qronline/{uuid}/cancel", getContent(model)).GetAwaiter().GetResult();
             Logger.Log($"CancelUzQrInvoice: /tips/store/{config.StoreId}/order/qronline/{uuid}/cancel");
             if (res.IsSuccessStatusCode)
             {
                 Logger.Log($"CancelUzQrInvoice -> " + uuid + " -> OK");
                 return true;
             }
-            if (res.StatusCode == HttpStatusCode.Unauthorized)
+            if (res.StatusCode == HttpStatusCode.Unauthorized && !isRetry)
             {
                 GetToken();
-                return CancelUzQrInvoice(uuid);
+                return CancelUzQrInvoice(uuid, true);
             }
             Logger.Log("MulticardApiService->CancelUzQrInvoice: " + res);
             throw GetException(res, true);
         }
 
-        public BaseResponse<object> AggregatorPayment(string invoiceId, string otp)
+        public BaseResponse<object> AggregatorPayment(string invoiceId, string otp, bool isRetry = false)
         {
-            HttpClient client = GetClient();
+            using HttpClient client = GetClient();
             var model = new
             {
                 otp = otp
             };
             var reqUrl = $"/tips/store/{config.StoreId}/order/pay/{invoiceId}";
             Logger.Log("QRPay_App.Services.AggregatorPayment.SendRequest => " + config.Url + reqUrl);
-            var result = client.PostAsync(reqUrl, getContent(model)).GetAwaiter().GetResult();
+            using var result = client.PostAsync(reqUrl, getContent(model)).GetAwaiter().GetResult();
             if (result.IsSuccessStatusCode)
             {
                 var content = result.Content.ReadAsStringAsync().GetAwaiter().GetResult();
                 Logger.Log("MulticardApiService->AggregatorPayment: success: " + content);
                 return JsonConvert.DeserializeObject<BaseResponse<object>>(content);
             }
-            if (result.StatusCode == HttpStatusCode.Unauthorized)
+            if (result.StatusCode == HttpStatusCode.Unauthorized && !isRetry)
             {
                 GetToken();
-                return AggregatorPayment(invoiceId, otp);
+                return AggregatorPayment(invoiceId, otp, true);
             }
             Logger.Log("MulticardApiService->AggregatorPayment: " + result);
             throw GetException(result, true);
@@ -94,7 +95,8 @@ namespace QRPay_App.Services
                 using (var client = new HttpClient())
                 {
                     httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    client.BaseAddress = new Uri(config.Url);
+                    // The token comes from the host that GetClient sends the calls to.
+                    client.BaseAddress = new Uri(config.ForTest ? config.Url.Replace("https://", "https://dev-") : config.Url);
                     var authcont = new TokenRequest(config.ApplicationId, config.Secret);
                     var response = client.PostAsync($"auth", getContent(authcont)).Result;
                     if (response.StatusCode == HttpStatusCode.OK)

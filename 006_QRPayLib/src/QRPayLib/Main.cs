@@ -110,7 +110,9 @@ namespace QRPayLib
         {
             try
             {
-                // Start can run again after a failure. Each run attaches the handler once more.
+                // Start can run again after a failure, so the handler is detached before it is
+                // attached: each run leaves it attached once.
+                timer.Elapsed -= Timer_Elapsed;
                 timer.Elapsed += Timer_Elapsed;
                 timer.Start();
 
@@ -278,10 +280,11 @@ namespace QRPayLib
                     fiscal.SendFixalData();
                 }
 
-                // Runs only on ticks in the first two seconds of each hour.
+                // Runs on the tick in the first three seconds of each hour: the ticks are 3000 ms
+                // apart, so one of them falls there.
                 if (now.Minute == 0)
                 {
-                    if (now.Second == 0 || now.Second == 1)
+                    if (now.Second < 3)
                     {
                         new QRPay.Helpers.PaymentInfoSender(appSetting).SendData();
                     }
@@ -478,8 +481,12 @@ namespace QRPayLib
             }
         }
 
+        private readonly object sendLock = new object();
         private void sendInfo(MulticardInvoice model, string note)
         {
+            // One status at a time: a second report of the same order waits here and then finds
+            // currentOrder already cleared.
+            lock (sendLock)
             try
             {
                 if (model == null)
@@ -498,10 +505,10 @@ namespace QRPayLib
                 }
 
                 // Takes a deep copy of the current order through a JSON round trip. Other threads
-                // (the timer, the terminal task, the cancel listener) can replace or clear
-                // currentOrder while this method runs, so everything below reads the snapshot.
-                // Changes made to the copy, such as IsSendedToFix set inside getFixData, are not
-                // written back to currentOrder.
+                // (the timer, the terminal task, the cancel listener) can replace currentOrder
+                // while this method runs, so everything below reads the snapshot. Changes made to
+                // the copy, such as IsSendedToFix set inside getFixData, are not written back to
+                // currentOrder; the lock keeps a second report from fiscalizing it again.
                 var copiedOrder = JsonConvert.DeserializeObject<OrderData>(JsonConvert.SerializeObject(currentOrder));
 
                 Logger.Log("getFixData: ");
@@ -677,6 +684,13 @@ namespace QRPayLib
                         }
                         else
                         {
+                            // With Both the QR invoice stays open, so only the terminal is dropped.
+                            if (currentOrder?.PaymentMethod == PaymentMethod.Both)
+                            {
+                                postTerminalService = null;
+                                Logger.Log("Post-terminal not access");
+                                return;
+                            }
                             currentOrder.PayedFrom = OrderData.PayedType.PostTerminal;
                             Console.WriteLine($"sendInfo: 13");
                             sendInfo(new MulticardInvoice(currentOrder, PaymentStatus.Error, "Post-terminal aktiv holatda emas\r\nPos-терминал не активен"), "Post-terminal aktiv holatda emas\r\nPos-терминал не активен");
@@ -764,10 +778,9 @@ namespace QRPayLib
                 // caught below and the method returns an empty string.
                 foreach (var item in orderData?.Order.items)
                 {
-                    // Quantity is sent as count times 1000, for example 2 becomes 2000. The
-                    // integer casts truncate first, so a count of 1.5 becomes 1000 and a price of
-                    // 1999.9 becomes 1999.
-                    receipt.Items.Add(new CaldaFen.Item { Amount = (int)item.count * 1000, Barcode = "", CommissionInfo = new CommissionInfo { PINFL = "", TIN = "" }, Discount = 0, Label = "", Name = item.name, PackageCode = item.packageCode, Price = (int)item.price, Other = 0, SPIC = item.mxik, Units = 1, VAT = (int)item.TaxInt, VATPercent = (int)item.TaxInt });
+                    // Quantity is sent as count times 1000, for example 1.5 becomes 1500. VAT is the
+                    // tax included in the line's price times count, at VATPercent.
+                    receipt.Items.Add(new CaldaFen.Item { Amount = (int)(item.count * 1000), Barcode = "", CommissionInfo = new CommissionInfo { PINFL = "", TIN = "" }, Discount = 0, Label = "", Name = item.name, PackageCode = item.packageCode, Price = (int)item.price, Other = 0, SPIC = item.mxik, Units = 1, VAT = (int)Math.Round(item.price * item.count * item.TaxInt / (100 + item.TaxInt)), VATPercent = (int)item.TaxInt });
                 }
 
                 Logger.Log("getFixData ->SendSaleReceipt->receipt-> " + uuid + " " + JsonConvert.SerializeObject(receipt), true);
@@ -866,6 +879,7 @@ namespace QRPayLib
 
             QrAppSender.StopProgram(qrAppConfig.ExeName);
             cancelListener?.Stop();
+            timer?.Stop();
         }
 
         private void cancelPayment(OrderInfo model, decimal amount)

@@ -83,21 +83,20 @@ namespace QrPayLoader.Helper
 
                 bool breakWrite = true;
                 var count = 0;
-                // The loop keeps running while the chosen file exists and is locked, so a file
-                // held by another process makes it spin until the lock is released.
+                // A file that exists and is over 10 MB or locked moves the choice to the next
+                // name, until one is missing or free.
                 while (breakWrite)
                 {
                     //размер 10 мб
                     file = new FileInfo(path);
                     if (file.Exists)
                     {
-                        // When a file is over 10 MB (10485760 bytes), the next candidate is
-                        // H_count.txt, starting at H_0.txt. That rollover path is relative to the
-                        // current directory, not BaseDirectory.
-                        if (file.Length > 10 * 1024 * 1024)
+                        // When a file is over 10 MB (10485760 bytes) or locked, the next
+                        // candidate is H_count.txt, starting at H_0.txt, in the same folder.
+                        if (file.Length > 10 * 1024 * 1024 || IsFileLocked(file))
                         {
                             //создаем новый файл
-                            path = Path.Combine("Logs", DateTime.Now.ToString("ddMMyyyy"), DateTime.Now.Hour.ToString() + "_" + count.ToString() + ".txt");
+                            path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, dirName, DateTime.Now.ToString("ddMMyyyy"), DateTime.Now.Hour.ToString() + "_" + count.ToString() + ".txt");
                         }
                         else
                         {
@@ -119,9 +118,9 @@ namespace QrPayLoader.Helper
             }
             catch(Exception ex)
             {
-                // If getFile itself throws, Log calls getFile again. An empty return makes
-                // AppendAllText throw, and the caller falls back to the console.
-                Log(ex, false);
+                // The failure goes to the console, as logging it would call getFile again. An
+                // empty return makes AppendAllText throw, and the caller falls back to the console.
+                Console.WriteLine(ex.Message);
                 return "";
             }
         }
@@ -131,19 +130,20 @@ namespace QrPayLoader.Helper
             try
             {
                 DateTime dateNow = DateTime.Today;
-                var dirs = Directory.GetDirectories("Logs");
+                var dirs = Directory.GetDirectories(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs"));
 
                 System.Collections.Generic.List<string> needsdirs = new System.Collections.Generic.List<string>();
 
                 // The folders kept are today and the six days before it, seven in all.
                 for (int i = 0; i < 7; i++)
                 {
-                    needsdirs.Add(Path.Combine("Logs", dateNow.AddDays(-i).ToString("ddMMyyyy")));
+                    needsdirs.Add(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs", dateNow.AddDays(-i).ToString("ddMMyyyy")));
                 }
 
                 foreach (var dir in dirs)
                 {
-                    // The comparison is an exact string match on relative "Logs\..." paths.
+                    // The comparison is an exact string match on the "Logs\..." paths under the
+                    // base directory.
                     // Directory.Delete fails if a folder still has subfolders.
                     if (!needsdirs.Contains(dir))
                     {

@@ -31,6 +31,7 @@ namespace BraviniaLibrary.Repositories
         static long stepsError = 10;
 
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public static MenuItem Get(long productId, int updateMinute)
         {
             try
@@ -41,9 +42,14 @@ namespace BraviniaLibrary.Repositories
                 {
                     stepsError = 0;
                     // With cached data, the refresh runs on a background thread and callers get
-                    // the old menu; with an empty cache, the caller blocks until it loads.
+                    // the old menu; with an empty cache, the caller blocks until it loads. Get
+                    // runs one call at a time, and a background refresh counts as done at once,
+                    // so the calls after it do not start another.
                     if (menus?.Count() > 0)
+                    {
+                        updateData = DateTime.Now;
                         new Thread(new ThreadStart(fillData)).Start();
+                    }
                     else
                         fillData();
                 }
@@ -54,7 +60,7 @@ namespace BraviniaLibrary.Repositories
             {
                 Logger.Log("MxikDataRepository get", ex, false);
             }
-            return new MenuItem();
+            return null;
         }
 
         private static void fillData()
@@ -109,8 +115,9 @@ namespace BraviniaLibrary.Repositories
                 // advances.
                 if (data != null && data.Count() > 0)
                 {
-                    menus = new List<MenuItem>();
-                    menus.AddRange(data);
+                    var newMenus = new List<MenuItem>();
+                    newMenus.AddRange(data);
+                    menus = newMenus;
                 }
                 updateData = DateTime.Now;
             }

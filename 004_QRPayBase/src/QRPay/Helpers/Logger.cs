@@ -77,16 +77,16 @@ namespace QRPay.Helpers
                 var finfo = new FileInfo(file);
                 if (finfo.Directory?.Exists == false)
                     finfo.Directory?.Create();
-                // Past 10 MB the name moves to "hour_i.txt" with i counting from 0, e.g.
-                // "14_0.txt", then "14_1.txt"; the first name that is missing or not locked is
-                // used.
+                // Past 10 MB, or while the file is locked, the name moves to "hour_i.txt" with i
+                // counting from 0, e.g. "14_0.txt", then "14_1.txt"; the first name that is
+                // missing or not locked is used.
                 bool f = true; int i = 0;
                 while (f)
                 {
                     finfo = new FileInfo(file);
                     if (finfo.Exists)
                     {
-                        if (finfo.Length > (1024 * 1024 * 10))
+                        if (finfo.Length > (1024 * 1024 * 10) || IsFileLocked(finfo))
                             file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs", DateTime.Now.ToString("ddMMyyyy"), DateTime.Now.Hour + "_" + i + ".txt");
                         else if (!IsFileLocked(finfo))
                             f = false;
@@ -98,8 +98,9 @@ namespace QRPay.Helpers
             }
             catch (Exception ex)
             {
-                // Returns "" on failure, so the write in Log throws and falls back to the console.
-                Log(ex, false);
+                // Returns "" on failure, so the write in Log throws and falls back to the console;
+                // the failure itself goes to the console too, as logging it would fail again.
+                Console.WriteLine(ex.Message);
                 return "";
             }
         }

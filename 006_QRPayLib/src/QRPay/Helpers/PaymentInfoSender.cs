@@ -46,7 +46,7 @@ namespace QRPay.Helpers
             try
             {
                 deleteOldData();
-                var db = new QRContext();
+                using var db = new QRContext();
                 var payments = db.Payments.Where(w => w.IsSended == false && w.Status == PayStatus.Confirmed).ToList();
 
                 if (payments.Count > 0)
@@ -93,12 +93,13 @@ namespace QRPay.Helpers
             try
             {
                 var dt = DateTime.Now.AddDays(-7);
-                var db = new QRContext();
+                using var db = new QRContext();
                 var logs = db.Logs.Where(w => w.CreateDate < dt).ToList();
                 db.Logs.RemoveRange(logs);
                 var paymentLogs = db.PaymentLogs.Where(w => w.CreateDate < dt).ToList();
                 db.PaymentLogs.RemoveRange(paymentLogs);
-                var payments = db.Payments.Where(w => w.CreateDate < dt).ToList();
+                // Confirmed payments not yet sent stay until SendData has reported them.
+                var payments = db.Payments.Where(w => w.CreateDate < dt && (w.IsSended || w.Status != PayStatus.Confirmed)).ToList();
                 db.Payments.RemoveRange(payments);
                 db.SaveChanges();
 

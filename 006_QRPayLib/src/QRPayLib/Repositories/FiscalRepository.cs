@@ -76,7 +76,7 @@ namespace QRPayLib.Repositories
             {
                 // Проверка в базе на confirmed payments (offline и online оплаты null подтверждение)
                 // без fiscaal data
-                QRContext context = new QRContext();
+                using QRContext context = new QRContext();
                 // This picks confirmed or paid payments that have no fiscal info yet. An empty
                 // FixalInfo is what marks a row as still pending.
                 var payments = context.Payments
@@ -120,7 +120,9 @@ namespace QRPayLib.Repositories
                         }
                         catch (Exception err)
                         {
+                            // Left without fiscal info, so the next run sends it again.
                             Logger.Log("SetFiscalReciept: ", err);
+                            continue;
                         }
 
                         // сохраняем в базе 
@@ -220,7 +222,7 @@ namespace QRPayLib.Repositories
 
                         // Only the digits of the phone are kept, so "+998 90-123" becomes
                         // "99890123". A missing phone is stored as an empty string.
-                        List<char> phone = recieptRes.data?.phone?.Where(w => Char.IsDigit(w)).ToList() ?? new List<char>();
+                        List<char> phone = recieptRes?.data?.phone?.Where(w => Char.IsDigit(w)).ToList() ?? new List<char>();
                         var phNumbers = String.Join("", phone);
 
                         var query_transact = "INSERT INTO transactions (id, order_guid, invoice_id, phone, qr_payment_id, qr_payment_provider)" +
@@ -232,8 +234,8 @@ namespace QRPayLib.Repositories
                             command.Parameters.AddWithValue("@orderGuid", orderData.ApiOrderId ?? "");
                             command.Parameters.AddWithValue("@invoiceId", orderData.invoiceId ?? "");
                             command.Parameters.AddWithValue("@phone", phNumbers);
-                            // recieptRes.data is dereferenced without a null check.
-                            command.Parameters.AddWithValue("@qrPaymentId", recieptRes.data.uuid ?? "");
+                            // A status with no data is written with an empty payment id.
+                            command.Parameters.AddWithValue("@qrPaymentId", recieptRes?.data?.uuid ?? "");
                             command.ExecuteNonQuery();
                         }
 
@@ -247,7 +249,7 @@ namespace QRPayLib.Repositories
                     {
                         connection.Open();
 
-                        List<char> phone = recieptRes.data?.phone?.Where(w => Char.IsDigit(w)).ToList() ?? new List<char>();
+                        List<char> phone = recieptRes?.data?.phone?.Where(w => Char.IsDigit(w)).ToList() ?? new List<char>();
                         var phNumbers = String.Join("", phone);
 
                         var query_transact = "INSERT INTO FiscalizedOrders (OrderId, Phone, QRPaymentID, QRPaymentProvider, IsRefund, Sum, IsSended)" +
@@ -258,7 +260,7 @@ namespace QRPayLib.Repositories
                         {
                             command.Parameters.AddWithValue("@orderId", orderData.ApiOrderId ?? "");
                             command.Parameters.AddWithValue("@phone", phNumbers);
-                            command.Parameters.AddWithValue("@qrPaymentId", recieptRes.data.uuid ?? "");
+                            command.Parameters.AddWithValue("@qrPaymentId", recieptRes?.data?.uuid ?? "");
                             command.ExecuteNonQuery();
                         }
 
@@ -302,9 +304,9 @@ namespace QRPayLib.Repositories
                             command.Parameters.AddWithValue("@orderGuid", orderData.ApiOrderId ?? "");
                             command.Parameters.AddWithValue("@invoiceId", orderData.invoiceId ?? "");
                             command.Parameters.AddWithValue("@phone", phNumbers);
-                            command.Parameters.AddWithValue("@qrPaymentId", recieptRes.data.qr_payment_id ?? "");
-                            // A null provider is written as "0".
-                            command.Parameters.AddWithValue("@qrPaymentProvider", (recieptRes.data.qr_payment_provider ?? 0).ToString());
+                            command.Parameters.AddWithValue("@qrPaymentId", recieptRes.data?.qr_payment_id ?? "");
+                            // A null provider, or no data, is written as "0".
+                            command.Parameters.AddWithValue("@qrPaymentProvider", (recieptRes.data?.qr_payment_provider ?? 0).ToString());
                             command.ExecuteNonQuery();
                         }
 
@@ -329,8 +331,8 @@ namespace QRPayLib.Repositories
                         {
                             command.Parameters.AddWithValue("@orderId", orderData.ApiOrderId ?? "");
                             command.Parameters.AddWithValue("@phone", phNumbers);
-                            command.Parameters.AddWithValue("@qrPaymentId", recieptRes.data.qr_payment_id ?? "");
-                            command.Parameters.AddWithValue("@qrPaymentProvider", (recieptRes.data.qr_payment_provider ?? 0).ToString());
+                            command.Parameters.AddWithValue("@qrPaymentId", recieptRes.data?.qr_payment_id ?? "");
+                            command.Parameters.AddWithValue("@qrPaymentProvider", (recieptRes.data?.qr_payment_provider ?? 0).ToString());
                             command.ExecuteNonQuery();
                         }
 
@@ -350,9 +352,8 @@ namespace QRPayLib.Repositories
 
             if (_setting.Version == 0)
             {
-                // Because of the OR, a row with a non-null URL matches even when the URL is an
-                // empty string.
-                var query = "SELECT * FROM transactions WHERE order_guid in (" + ids + ") AND (qrcode_url NOTNULL or qrcode_url <> '')";
+                // Only rows whose URL is set and not empty count as fiscalized.
+                var query = "SELECT * FROM transactions WHERE order_guid in (" + ids + ") AND (qrcode_url NOTNULL and qrcode_url <> '')";
                 Logger.Log("fiscaledOrders query: " + query);
                 using (SQLiteConnection connection = new SQLiteConnection(_setting.ConnectionString))
                 {
@@ -388,7 +389,7 @@ namespace QRPayLib.Repositories
             }
             else if (_setting.Version == 1)
             {
-                var query = "SELECT * FROM FiscalizedOrders WHERE OrderId in (" + ids + ") AND (QRCodeURL NOTNULL or QRCodeURL <> '')";
+                var query = "SELECT * FROM FiscalizedOrders WHERE OrderId in (" + ids + ") AND (QRCodeURL NOTNULL and QRCodeURL <> '')";
                 Logger.Log("fiscaledOrders query: " + query);
                 using (SQLiteConnection connection = new SQLiteConnection(_setting.ConnectionString))
                 {

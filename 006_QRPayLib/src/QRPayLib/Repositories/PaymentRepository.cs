@@ -15,7 +15,7 @@ namespace QRPayLib.Repositories
         /// </summary>
         public void Create(int amount, string invoiceId, string apiOrderId, QRPay_Base.Enums.PaymentMethod paymentMethod = PaymentMethod.Multicard)
         {
-            QRContext context = new QRContext();
+            using QRContext context = new QRContext();
             var newPayment = Payment.ForNew(amount, invoiceId, apiOrderId, paymentMethod);
 
             context.Payments.Add(newPayment);
@@ -24,7 +24,7 @@ namespace QRPayLib.Repositories
 
         public void SetStatus(string invoiceId, QRPay_Base.Enums.PaymentStatus status, string fixalData)
         {
-            QRContext context = new QRContext();
+            using QRContext context = new QRContext();
             // Only the first payment with this invoiceId is updated. An unknown invoice is ignored
             // without any error.
             var payment = context.Payments.FirstOrDefault(f => f.InvoiceId == invoiceId);
@@ -48,20 +48,21 @@ namespace QRPayLib.Repositories
         public PaymentLog CreateLog(string jsonData)
         {
             var newPaymentLog = new PaymentLog("Create", jsonData);
-            new QRContext
+            using var context = new QRContext
             {
                 PaymentLogs =
                 {
                     newPaymentLog
                 }
-            }.SaveChanges();
+            };
+            context.SaveChanges();
 
             return newPaymentLog;
         }
 
         public void SetLogInvoiceId(int id, string invoiceId)
         {
-            QRContext context = new QRContext();
+            using QRContext context = new QRContext();
             var paymentLog = context.PaymentLogs.FirstOrDefault(f => f.Id == id);
             if(paymentLog != null)
             {
@@ -75,7 +76,7 @@ namespace QRPayLib.Repositories
         {
             // Проверка в базе на confirmed payments (offline и online оплаты null подтверждение)
             // без fiscaal data
-            QRContext context = new QRContext();
+            using QRContext context = new QRContext();
             return context.Payments
                 .Where(w => (w.Status == Enums.PayStatus.Confirmed || w.Status == Enums.PayStatus.Payed) && string.IsNullOrEmpty(w.FixalInfo))
                 .ToList();
@@ -83,14 +84,14 @@ namespace QRPayLib.Repositories
 
         public Payment GetPayment(string rkOrderId, int amount)
         {
-            QRContext context = new QRContext();
+            using QRContext context = new QRContext();
             // Matches on order and amount only. If several payments match, which one is returned
             // is not defined.
             return context.Payments.FirstOrDefault(w => w.OrderId == rkOrderId && w.Amount == amount);
         }
         public Payment GetLastPayment(string rkOrderId, QRPay_Base.Enums.PaymentMethod type, int amount)
         {
-            QRContext context = new QRContext();
+            using QRContext context = new QRContext();
             // The newest payment wins when an order is paid several times with the same method and
             // amount.
             return context.Payments.Where(w => w.OrderId == rkOrderId && (int)w.Type == (int)type && w.Amount == amount)
@@ -99,7 +100,7 @@ namespace QRPayLib.Repositories
         }
         public int GetPaymentCount(string rkOrderId, QRPay_Base.Enums.PaymentMethod type)
         {
-            QRContext context = new QRContext();
+            using QRContext context = new QRContext();
             return context.Payments.Where(w => w.OrderId == rkOrderId && (int)w.Type == (int)type).Count();
         }      
     }

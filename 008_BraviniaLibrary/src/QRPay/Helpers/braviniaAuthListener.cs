@@ -79,7 +79,9 @@ namespace QRPay.Helpers
                 Console.WriteLine(ex.Message);
             }
             Logger.Log("Bravinia listener stoped " + port.ToString() + " Payment: " + paymentMethod.ToString(), false);
-            restartListener();
+            // Only a loop that ended while listening restarts; after Close the loops just end.
+            if (isListenActive)
+                restartListener();
         }
 
         ///<summary>
@@ -115,6 +117,7 @@ namespace QRPay.Helpers
                     if(listener != null)
                         listener.Stop();
                 }
+                listeners.Clear();
             }
             catch (Exception ex)
             {
@@ -172,6 +175,12 @@ namespace QRPay.Helpers
             {
                 string message = GetData(client);
                 Logger.Log("BraviNiaData: " + message, false);
+                // Nothing was received, so there is no request to act on or answer.
+                if (message.Length == 0)
+                {
+                    client.Close();
+                    return;
+                }
 
                 var response = "OK";
 
@@ -252,9 +261,9 @@ namespace QRPay.Helpers
                     if (message.IndexOf("<Station id=\"") != -1)
                     {
                         tmpText = message.Substring(message.IndexOf("<Station id=\"") + "<Station id=\"".Length);
-                        var stationId = tmpText.Substring(0, tmpText.IndexOf("\"/>"));
+                        var stationId = tmpText.Substring(0, tmpText.IndexOf("\""));
 
-                        tmpText = message.Substring(message.IndexOf("name=\"") + "name=\"".Length);
+                        tmpText = tmpText.Substring(tmpText.IndexOf("name=\"") + "name=\"".Length);
                         var stationName = tmpText.Substring(0, tmpText.IndexOf("\"/>"));
 
                         BraviniaLibrary.Main.CashInfo?.Set(stationId, stationName);
@@ -457,6 +466,9 @@ namespace QRPay.Helpers
             {
                 byte[] data = new byte[10000000];
                 int size = client.Receive(data);
+                // A message sent in several segments: the rest follows at once.
+                while (size > 0 && size < data.Length && client.Poll(200000, SelectMode.SelectRead) && client.Available > 0)
+                    size += client.Receive(data, size, data.Length - size, SocketFlags.None);
                 byte[] formattedData = new byte[size];
                 for (int i = 0; i < size; i++)
                     formattedData[i] = data[i];
@@ -508,7 +520,7 @@ namespace QRPay.Helpers
             sb.AppendLine("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
             sb.AppendLine("<" + responseType + " version=\"1\">");
             sb.AppendLine(string.Format("<OpResult>{0}</OpResult>", result));
-            sb.AppendLine("<ActionID>1</ActionID>");
+            sb.AppendLine(string.Format("<ActionID>{0}</ActionID>", actionId));
             sb.AppendLine("<CardCode/>");
             sb.AppendLine("<AuthCode>1</AuthCode>");
             sb.AppendLine("<AuthInfo>1</AuthInfo>");

@@ -74,9 +74,12 @@ namespace QRPay.Services.PaymeService
                     if (response.IsSuccessStatusCode)
                     {
                         var responseString = response.Content.ReadAsStringAsync().Result;
-                        return JsonConvert.DeserializeObject<ReceiptsCheckResultModel>(responseString).Result.State;
+                        var res = JsonConvert.DeserializeObject<ReceiptsCheckResultModel>(responseString);
+                        if (res.Error != null)
+                            throw new Exception(res.Error.ToString() + " receipts.check: Id=" + recipt.PaymeId);
+                        return res.Result.State;
                     }
-                    return CheckState.None;
+                    throw new Exception(response.Content.ReadAsStringAsync().Result);
                 }
             }
             catch (Exception ex)
@@ -125,9 +128,10 @@ namespace QRPay.Services.PaymeService
                     else
                         return res.Result.Receipt.State;
                 }
+                var errorString = response.Content.ReadAsStringAsync().Result;
+                Logger.Log("PaymeSubscribeAPIService-> ReceiptsCancel: " + errorString);
+                throw new Exception(errorString);
             }
-
-            return CheckState.None;
         }
 
         private class TempDelivery

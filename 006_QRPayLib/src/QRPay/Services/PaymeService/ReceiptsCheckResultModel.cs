@@ -8,6 +8,9 @@ namespace QRPay.Services.PaymeService
         [Newtonsoft.Json.JsonProperty("result")]
         public ResultModel Result { get; set; }
 
+        [Newtonsoft.Json.JsonProperty("error")]
+        public ReceiptsCreateResultModel.ErrorModel Error { get; set; }
+
         public class ResultModel
         {
             [Newtonsoft.Json.JsonProperty("state")]

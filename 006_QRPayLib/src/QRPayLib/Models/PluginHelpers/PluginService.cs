@@ -80,9 +80,9 @@ namespace QRPayLib.Models.PluginHelpers
                                 }
 
                                 // Start runs on a thread-pool task that is not awaited, so the
-                                // sender is returned before it has started and any exception it
-                                // throws is not seen here.
-                                Task.Run(() => printing.Start(settingJson));
+                                // sender is returned before it has started; an exception it
+                                // throws is logged.
+                                Task.Run(() => printing.Start(settingJson)).ContinueWith(t => Logger.Log("plugin start: " + plugin.Name, t.Exception, true), TaskContinuationOptions.OnlyOnFaulted);
                                 result.Add(printing);
                             }
                         }
@@ -112,11 +112,11 @@ namespace QRPayLib.Models.PluginHelpers
             {
                 if (plugin.IsAccess)
                 {
-                    // Unlike the order sender lookup, the name is used as given, so a relative
-                    // name resolves against the current directory, not the base directory.
-                    if (File.Exists(plugin.Name ))
+                    // As for the order senders, the name is resolved against the base directory.
+                    string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, plugin.Name);
+                    if (File.Exists(path))
                     {
-                        Assembly assembly = Assembly.LoadFrom(plugin.Name ?? "");
+                        Assembly assembly = Assembly.LoadFrom(path);
 
                         if (assembly == null)
                         {

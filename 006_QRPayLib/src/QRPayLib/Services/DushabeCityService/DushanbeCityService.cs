@@ -64,7 +64,7 @@ namespace QRPayLib.Services.DushabeCityService
             var signStr = parseAmount + "." + config.Account + "." + config.Secret;
             var sign = CreateMD5(signStr);
 
-            var client = GetClient();
+            using var client = GetClient();
             var url = $"tormenex/index.php?pan={config.Account}" +
                 $"&session_id={uuid}" +
                 $"&summa={parseAmount}" +
@@ -73,7 +73,7 @@ namespace QRPayLib.Services.DushabeCityService
 
             Logger.Log($"{client.BaseAddress}{url}");
             // The call blocks on .Result, so the thread waits up to the two-minute client timeout.
-            var result = client.GetAsync(url).Result;
+            using var result = client.GetAsync(url).Result;
 
             if (result.StatusCode == HttpStatusCode.OK || result.StatusCode == HttpStatusCode.Created)
             {
@@ -112,13 +112,13 @@ namespace QRPayLib.Services.DushabeCityService
             var signStr = datetime + "." + config.Account + "." + config.Secret;
             var sign = CreateMD5(signStr);
 
-            var client = GetClient();
+            using var client = GetClient();
             var url = $"tormenex/index.php?inputdate={datetime}" +
                 $"&pan={config.Account}" +
                 $"&reverseid={uuid}" +
                 $"&sign={sign}";
 
-            var result = client.GetAsync(url).Result;
+            using var result = client.GetAsync(url).Result;
 
             if (result.StatusCode == HttpStatusCode.OK || result.StatusCode == HttpStatusCode.Created)
             {
@@ -143,7 +143,7 @@ namespace QRPayLib.Services.DushabeCityService
         }
       
         /// <summary>
-        /// A new client is created on every call and is never disposed.
+        /// A new client is created on every call; the caller disposes it.
         /// </summary>
         private HttpClient GetClient()
         {

@@ -23,9 +23,10 @@ namespace QRPayLib.Services.MulticardService
             this.config = config;
         }
 
-        public BaseResponse<RecieptResult> CreateReceipt(OrderDetail model)
+        public BaseResponse<RecieptResult> CreateReceipt(OrderDetail model, bool isRetry = false)
         {
-            var result = GetClient()
+            using var client = GetClient();
+            using var result = client
                 .PostAsync($"/tips/store/{config.StoreId}/order/create", getContent(model)).GetAwaiter().GetResult();
 
             if (result.IsSuccessStatusCode)
@@ -36,22 +37,23 @@ namespace QRPayLib.Services.MulticardService
                 var deserializResult = JsonConvert.DeserializeObject<BaseResponse<RecieptResult>>(resultContentString);
                 return deserializResult;
             }
-            else if (result.StatusCode == HttpStatusCode.Unauthorized)
+            else if (result.StatusCode == HttpStatusCode.Unauthorized && !isRetry)
             {
-                // On 401 the cached token is dropped, a new one fetched, and the call repeated;
-                // the recursion has no limit, so a token that is always rejected loops forever.
+                // On 401 the cached token is dropped, a new one fetched, and the call repeated
+                // once; a second 401 is thrown below.
                 token = null;
                 Main.memoryToken.TryRemove("UzQrApiService", out token);
                 Logger.Log("CreateReceipt Unauthorized. Refreshing token...");
                 GetToken();
-                return CreateReceipt(model);
+                return CreateReceipt(model, true);
             }
             Logger.Log("MulticardApiService->CreateReciept: " + result?.ToString());
             throw GetException(result, true);
         }
-        public BaseResponse<MulticardApiService.InfoModel> ActivateOrder(string invoiceId)
+        public BaseResponse<MulticardApiService.InfoModel> ActivateOrder(string invoiceId, bool isRetry = false)
         {
-            var result = GetClient()
+            using var client = GetClient();
+            using var result = client
                 .PostAsync($"tips/store/{config.StoreId}/order/{invoiceId}/activate", getContent(new { }))
                 .Result;
 
@@ -63,60 +65,61 @@ namespace QRPayLib.Services.MulticardService
                 var deserializResult = JsonConvert.DeserializeObject<BaseResponse<InfoModel>>(resultContentString);
                 return deserializResult;
             }
-            else if (result.StatusCode == HttpStatusCode.Unauthorized)
+            else if (result.StatusCode == HttpStatusCode.Unauthorized && !isRetry)
             {
                 token = null;
                 Main.memoryToken.TryRemove("UzQrApiService", out token);
                 Logger.Log("CreateReceipt Unauthorized. Refreshing token...");
                 GetToken();
-                return ActivateOrder(invoiceId);
+                return ActivateOrder(invoiceId, true);
             }
             Logger.Log("MulticardApiService->CreateReciept: " + result?.ToString());
             throw GetException(result, true);
         }
-        public BaseResponse<RecieptResult> RecieptStatus(string uuid)
+        public BaseResponse<RecieptResult> RecieptStatus(string uuid, bool isRetry = false)
         {
-            var result = GetClient().GetAsync($"/tips/store/{config.StoreId}/order/get/{uuid}").GetAwaiter().GetResult();
+            using var client = GetClient();
+            using var result = client.GetAsync($"/tips/store/{config.StoreId}/order/get/{uuid}").GetAwaiter().GetResult();
 
             if (result.IsSuccessStatusCode)
             {
                 var resultContentString = result.Content.ReadAsStringAsync().GetAwaiter().GetResult();
                 return JsonConvert.DeserializeObject<BaseResponse<RecieptResult>>(resultContentString);
             }
-            else if (result.StatusCode == HttpStatusCode.Unauthorized)
+            else if (result.StatusCode == HttpStatusCode.Unauthorized && !isRetry)
             {
                 token = null;
                 Main.memoryToken.TryRemove("UzQrApiService", out token);
                 Logger.Log("CreateReceipt Unauthorized. Refreshing token...");
                 GetToken();
-                return RecieptStatus(uuid);
+                return RecieptStatus(uuid, true);
             }
             Logger.Log("MulticardApiService->RecieptStatus: " + result?.ToString());
             throw GetException(result, true);
         }
 
 
-        public BaseResponse<bool> SetFiscalReciept(string uuid, string soliqFiscal)
+        public BaseResponse<bool> SetFiscalReciept(string uuid, string soliqFiscal, bool isRetry = false)
         {
             var model = new { url = soliqFiscal };
-            var client = GetClient();
+            using var client = GetClient();
             // This log line shows the path without "/fiscal", which differs from the request
             // actually sent.
             Logger.Log("MulticardApiService->sendInfo: Put=>" + client.BaseAddress.ToString() + $"/tips/store/{config.StoreId}/order/{uuid}" + "=> " + JsonConvert.SerializeObject(model));
 
-            var result = client.PutAsync($"/tips/store/{config.StoreId}/order/fiscal/{uuid}", getContent(model)).GetAwaiter().GetResult();
+            using var result = client.PutAsync($"/tips/store/{config.StoreId}/order/fiscal/{uuid}", getContent(model)).GetAwaiter().GetResult();
 
             if (result.IsSuccessStatusCode)
             {
                 return new BaseResponse<bool>() { data = true };
             }
-            else if (result.StatusCode == HttpStatusCode.Unauthorized)
+            else if (result.StatusCode == HttpStatusCode.Unauthorized && !isRetry)
             {
                 token = null;
                 Main.memoryToken.TryRemove("UzQrApiService", out token);
                 Logger.Log("CreateReceipt Unauthorized. Refreshing token...");
                 GetToken();
-                return SetFiscalReciept(uuid, soliqFiscal);
+                return SetFiscalReciept(uuid, soliqFiscal, true);
             }
             Logger.Log("MulticardApiService->SetFiscalReciept: " + result?.ToString());
             throw GetException(result, true);
@@ -133,7 +136,8 @@ namespace QRPayLib.Services.MulticardService
             {
                 client.DefaultRequestHeaders.Accept.
                     Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                client1.BaseAddress = new Uri(config.Url);
+                // The token comes from the host that GetClient sends the calls to.
+                client1.BaseAddress = new Uri(config.ForTest ? config.Url.Replace("https://", "https://dev-") : config.Url);
                 var body = new TokenRequest(config.ApplicationId, config.Secret);
 
                 var result = client1.PostAsync("auth", getContent(body)).Result;

@@ -36,9 +36,8 @@ namespace QRPayLib.Services.MulticardService
             guid = order.guid;
             number = order.number;
             orderSum = order.orderSum;
-            // The unpaid sum starts at the full order sum, not at order.paid, so a 100000 order
-            // with 40000 paid still sends unpaidSum 100000.
-            unpaidSum = order.orderSum;
+            // The unpaid sum is the till's own, so a 100000 order with 40000 paid sends 60000.
+            unpaidSum = order.unpaidSum;
             // Absolute value, so a negative discount of -5000 is sent as 5000.
             discountSum = Math.Abs(order.discountSum);
             totalPieces = order.totalPieces;

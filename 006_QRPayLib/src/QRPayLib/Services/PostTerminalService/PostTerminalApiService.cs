@@ -34,9 +34,9 @@ namespace QRPayLib.Services.PostTerminalService
         {
             try
             {
-                var client = GetClient();
+                using var client = GetClient();
                 client.Timeout = TimeSpan.FromSeconds(5);
-                var result = client.GetAsync($"/?check=true", cts.Token).Result;
+                using var result = client.GetAsync($"/?check=true", cts.Token).Result;
                 var resultContentString = result.Content.ReadAsStringAsync().Result;
 
                 if (result.StatusCode == HttpStatusCode.OK || result.StatusCode == HttpStatusCode.Created)
@@ -58,16 +58,14 @@ namespace QRPayLib.Services.PostTerminalService
         /// </summary>
         public PaymentInfo CreateReciept(decimal amount, string qr)
         {
-            var client = GetClient();
-            // The amount is formatted with the current culture, so a comma decimal separator can
-            // appear in the query string.
-            var path = $"/?amount={amount}";
+            using var client = GetClient();
+            // The amount is written with a point whatever the current culture, e.g. 1500.75.
+            var path = "/?amount=" + amount.ToString(System.Globalization.CultureInfo.InvariantCulture);
             if (!string.IsNullOrEmpty(qr))
             {
-                // The qr value is appended without URL encoding.
-                path += "&qr=" + qr;
+                path += "&qr=" + Uri.EscapeDataString(qr);
             }
-            var result = client.GetAsync(path, cts.Token).Result;
+            using var result = client.GetAsync(path, cts.Token).Result;
             var resultContentString = result.Content.ReadAsStringAsync().Result;
 
             if (result.StatusCode == HttpStatusCode.OK || result.StatusCode == HttpStatusCode.Created)
@@ -84,11 +82,11 @@ namespace QRPayLib.Services.PostTerminalService
         /// </summary>
         public PaymentInfo SendStatus(string qrUrl, bool isPayed)
         {
-            var client = GetClient();
+            using var client = GetClient();
             var status = isPayed ? "success" : "cancel";
-            var path = $"/?status=" + status + "&qr=" + qrUrl;
+            var path = $"/?status=" + status + "&qr=" + Uri.EscapeDataString(qrUrl ?? "");
 
-            var result = client.GetAsync(path, cts.Token).Result;
+            using var result = client.GetAsync(path, cts.Token).Result;
             var resultContentString = result.Content.ReadAsStringAsync().Result;
 
             if (result.StatusCode == HttpStatusCode.OK || result.StatusCode == HttpStatusCode.Created)

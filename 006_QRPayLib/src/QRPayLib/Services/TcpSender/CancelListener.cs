@@ -28,7 +28,8 @@ namespace QRPayLib.Services.TcpSender
             {
                 try
                 {
-                    listener = new TcpListener(IPAddress.Any, port);
+                    // Only programs on this machine (the display it starts) may cancel.
+                    listener = new TcpListener(IPAddress.Loopback, port);
                     listener.Start();
                     Logger.Log("CancelListener started on port " + port);
                     while (isListenActive)

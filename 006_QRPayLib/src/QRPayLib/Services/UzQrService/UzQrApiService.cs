@@ -41,9 +41,9 @@ namespace QRPayLib.Services.UzQrService
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
         }
 
-        public UzQrResultModel CreateReceipt(decimal amount, OrderInfo rkModel)
+        public UzQrResultModel CreateReceipt(decimal amount, OrderInfo rkModel, bool isRetry = false)
         {
-            HttpClient client = GetClient();
+            using HttpClient client = GetClient();
             UzQrPaymentModel model = new UzQrPaymentModel
             {
                 amount = (decimal)rkModel.orderSum,
@@ -65,7 +65,7 @@ namespace QRPayLib.Services.UzQrService
                 model.ofd = null;
             }
             Logger.Log("CreateReceipt request body: " + JsonConvert.SerializeObject(model), writeConsole: false);
-            HttpResponseMessage result = resiliencePipeline.Execute(() => client.PostAsync($"/tips/store/{config.StoreId}/order/qronline", GetContent(model)).GetAwaiter().GetResult());
+            using HttpResponseMessage result = resiliencePipeline.Execute(() => client.PostAsync($"/tips/store/{config.StoreId}/order/qronline", GetContent(model)).GetAwaiter().GetResult());
             string text = result.Content.ReadAsStringAsync().GetAwaiter().GetResult();
             Logger.Log("CreateReceipt response: " + text, writeConsole: false);
             if (result.IsSuccessStatusCode)
@@ -80,12 +80,12 @@ namespace QRPayLib.Services.UzQrService
                 }
                 throw new Exception(baseResponse.error?.details ?? "");
             }
-            if (result.StatusCode == HttpStatusCode.Unauthorized)
+            if (result.StatusCode == HttpStatusCode.Unauthorized && !isRetry)
             {
                 Main.memoryToken.TryRemove("UzQrApiService", out var _);
                 Logger.Log("CreateReceipt Unauthorized. Refreshing token...");
                 GetToken();
-                return CreateReceipt(amount, rkModel);
+                return CreateReceipt(amount, rkModel, true);
             }
             Logger.Log($"CreateReceipt error. Status: {(int)result.StatusCode}, Body: {text}");
             throw new Exception($"{(int)result.StatusCode} {text}");
@@ -126,11 +126,11 @@ namespace QRPayLib.Services.UzQrService
             return CreateReceipt(amount, rkModel);
         }
 
-        public BaseResponse<UzQrResultModel> ReceiptStatus(string uuid)
+        public BaseResponse<UzQrResultModel> ReceiptStatus(string uuid, bool isRetry = false)
         {
-            HttpClient client = GetClient();
+            using HttpClient client = GetClient();
             Logger.Log("ReceiptStatus request uuid: " + uuid);
-            HttpResponseMessage result = resiliencePipeline.Execute(() => client.GetAsync($"/tips/store/{config.StoreId}/order/qronline/{uuid}").GetAwaiter().GetResult());
+            using HttpResponseMessage result = resiliencePipeline.Execute(() => client.GetAsync($"/tips/store/{config.StoreId}/order/qronline/{uuid}").GetAwaiter().GetResult());
             string text = result.Content.ReadAsStringAsync().GetAwaiter().GetResult();
             if (result.IsSuccessStatusCode)
             {
@@ -138,16 +138,16 @@ namespace QRPayLib.Services.UzQrService
                 Logger.Log("ReceiptStatus response " + uuid + " -> " + baseResponse?.data?.status);
                 return baseResponse;
             }
-            if (result.StatusCode == HttpStatusCode.Unauthorized)
+            if (result.StatusCode == HttpStatusCode.Unauthorized && !isRetry)
             {
                 Main.memoryToken.TryRemove("UzQrApiService", out var _);
                 Logger.Log("ReceiptStatus Unauthorized. Refreshing token...");
                 GetToken();
-                return ReceiptStatus(uuid);
+                return ReceiptStatus(uuid, true);
             }
             Logger.Log($"ReceiptStatus response uuid: {uuid} -> {text} -> {result.StatusCode}");
             BaseResponse<UzQrResultModel> baseResponse2 = JsonConvert.DeserializeObject<BaseResponse<UzQrResultModel>>(text);
-            bool isNotFound = baseResponse2.error?.code == PaymentErrorCode.ERROR_NOT_FOUND.ToString();
+            bool isNotFound = baseResponse2?.error?.code == PaymentErrorCode.ERROR_NOT_FOUND.ToString();
             if (isNotFound)
             {
                 baseResponse2.data = new UzQrResultModel { status = PaymentInfoStatus.canceled.ToString() };
@@ -155,17 +155,17 @@ namespace QRPayLib.Services.UzQrService
             return baseResponse2;
         }
 
-        public BaseResponse<bool> SetFiscalReceipt(string uuid, string fiscalUrl)
+        public BaseResponse<bool> SetFiscalReceipt(string uuid, string fiscalUrl, bool isRetry = false)
         {
             i<string> model = new i<string>(fiscalUrl);
-            HttpClient client = GetClient();
+            using HttpClient client = GetClient();
             string text = $"/tips/store/{config.StoreId}/order/qronline/{uuid}/fiscal";
             Logger.Log("SetFiscalReceipt request url: " + text + ", body: " + JsonConvert.SerializeObject(model));
             HttpRequestMessage requestMessage = new HttpRequestMessage(new HttpMethod("PATCH"), text)
             {
                 Content = GetContent(model)
             };
-            HttpResponseMessage result = client.SendAsync(requestMessage).GetAwaiter().GetResult();
+            using HttpResponseMessage result = client.SendAsync(requestMessage).GetAwaiter().GetResult();
             string text2 = result.Content.ReadAsStringAsync().GetAwaiter().GetResult();
             Logger.Log("SetFiscalReceipt response: " + text2);
             if (result.IsSuccessStatusCode)
@@ -175,12 +175,12 @@ namespace QRPayLib.Services.UzQrService
                     data = true
                 };
             }
-            if (result.StatusCode == HttpStatusCode.Unauthorized)
+            if (result.StatusCode == HttpStatusCode.Unauthorized && !isRetry)
             {
                 Main.memoryToken.TryRemove("UzQrApiService", out var _);
                 Logger.Log("SetFiscalReceipt Unauthorized. Refreshing token...");
                 GetToken();
-                return SetFiscalReceipt(uuid, fiscalUrl);
+                return SetFiscalReceipt(uuid, fiscalUrl, true);
             }
             Logger.Log($"SetFiscalReceipt error. Status: {(int)result.StatusCode}, Body: {text2}");
             if (!string.IsNullOrEmpty(text2) && text2.Contains("Фискальный чек уже имеется"))
@@ -212,12 +212,12 @@ namespace QRPayLib.Services.UzQrService
 
         private void GetToken()
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             httpClient.BaseAddress = new Uri(config.Url);
             httpClient.Timeout = TimeSpan.FromMinutes(1.0);
             TokenRequest requestTokenModel = new TokenRequest(config.ApplicationId, config.Secret);
-            HttpResponseMessage result = httpClient.PostAsync("auth", GetContent(requestTokenModel)).GetAwaiter().GetResult();
+            using HttpResponseMessage result = httpClient.PostAsync("auth", GetContent(requestTokenModel)).GetAwaiter().GetResult();
             string text = result.Content.ReadAsStringAsync().GetAwaiter().GetResult();
             if (result.IsSuccessStatusCode)
             {

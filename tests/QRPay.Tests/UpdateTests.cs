@@ -74,6 +74,12 @@ namespace QRPay.Tests
         {
             using var service = new ServiceProcess(s => { s["QrAppConfig"]["PortListener"] = 19210; s["Plugins"][0]["IsAccess"] = false; });
             var folder = service.Folder;
+            void waitForStarts(int count)
+            {
+                for (int i = 0; i < 100 && Regex.Matches(service.Log, "Main start").Count < count; i++)
+                    Thread.Sleep(200);
+                Assert.Equal(count, Regex.Matches(service.Log, "Main start").Count);
+            }
             try
             {
                 service.WaitForLog("Allplugins started");
@@ -90,17 +96,13 @@ namespace QRPay.Tests
                 Assert.Equal(settings, File.ReadAllText(Path.Combine(folder, "appsettings.json")));
                 Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "outside-" + Path.GetFileName(folder) + ".txt")));
                 service.WaitForLog("QrPayLoader service started");
-                for (int i = 0; i < 100 && Regex.Matches(service.Log, "Main start").Count < 2; i++)
-                    Thread.Sleep(200);
-                Assert.Equal(2, Regex.Matches(service.Log, "Main start").Count);
+                waitForStarts(2);
 
                 stopService(folder);
                 File.Delete(Path.Combine(folder, "new-file.txt"));
                 runLoader(folder);
                 Assert.Equal("ten", File.ReadAllText(Path.Combine(folder, "new-file.txt")));
-                for (int i = 0; i < 100 && Regex.Matches(service.Log, "Main start").Count < 3; i++)
-                    Thread.Sleep(200);
-                Assert.Equal(3, Regex.Matches(service.Log, "Main start").Count);
+                waitForStarts(3);
             }
             finally
             {

@@ -95,8 +95,7 @@ namespace QRPay_App.Services
                 using (var client = new HttpClient())
                 {
                     httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    // The token comes from the host that GetClient sends the calls to.
-                    client.BaseAddress = new Uri(config.ForTest ? config.Url.Replace("https://", "https://dev-") : config.Url);
+                    client.BaseAddress = new Uri(apiUrl);
                     var authcont = new TokenRequest(config.ApplicationId, config.Secret);
                     var response = client.PostAsync($"auth", getContent(authcont)).Result;
                     if (response.StatusCode == HttpStatusCode.OK)
@@ -114,6 +113,10 @@ namespace QRPay_App.Services
                 }
             }
         }
+        /// <summary>
+        /// The host of every call, the token's included: ForTest goes to the dev- host.
+        /// </summary>
+        string apiUrl => config.ForTest ? config.Url.Replace("https://", "https://dev-") : config.Url;
         HttpClient GetClient()
         {
             HttpClient client = new HttpClient()
@@ -124,9 +127,7 @@ namespace QRPay_App.Services
                     Accept = { new MediaTypeWithQualityHeaderValue("application/json") }
                 },
             };
-            var url = config.Url;
-            if (config.ForTest) url = url.Replace("https://", "https://dev-");
-            client.BaseAddress = new Uri(url);
+            client.BaseAddress = new Uri(apiUrl);
             if (string.IsNullOrEmpty(token) || DateTime.Now > tokenExpireDate)
             {
                 GetToken();

@@ -136,8 +136,7 @@ namespace QRPayLib.Services.MulticardService
             {
                 client.DefaultRequestHeaders.Accept.
                     Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                // The token comes from the host that GetClient sends the calls to.
-                client1.BaseAddress = new Uri(config.ForTest ? config.Url.Replace("https://", "https://dev-") : config.Url);
+                client1.BaseAddress = new Uri(apiUrl);
                 var body = new TokenRequest(config.ApplicationId, config.Secret);
 
                 var result = client1.PostAsync("auth", getContent(body)).Result;
@@ -158,6 +157,11 @@ namespace QRPayLib.Services.MulticardService
             }
         }
 
+        /// <summary>
+        /// The host of every call, the token's included: ForTest goes to the dev- host.
+        /// </summary>
+        string apiUrl => config.ForTest ? config.Url.Replace("https://", "https://dev-") : config.Url;
+
         HttpClient GetClient()
         {
             var client = new HttpClient()
@@ -169,12 +173,7 @@ namespace QRPayLib.Services.MulticardService
                         },
             };
 
-            string url = config.Url;
-            if (config.ForTest)
-            {
-                url = url.Replace("https://", "https://dev-");
-            }
-            client.BaseAddress = new Uri(url);
+            client.BaseAddress = new Uri(apiUrl);
 
             // Overwrites the token field with the cached value; if none is cached, GetToken fills
             // it.

@@ -122,9 +122,9 @@ namespace CaldaFen
                 System.Text.Encoding.UTF8, "application/json");
 
             // A new client is created and disposed for every call.
-            using (var _httpClient = new HttpClient())
+            using (var httpClient = new HttpClient())
             {
-                var response = await _httpClient.PostAsync(url, httpContent);
+                var response = await httpClient.PostAsync(url, httpContent);
                 var str = await response.Content.ReadAsStringAsync();
                 var model = JsonConvert.DeserializeObject<JsonRpcResponseModel<R>>(str);
 

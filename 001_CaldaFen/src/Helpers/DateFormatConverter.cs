@@ -20,9 +20,8 @@ namespace CaldaFen.Helpers
         /// </summary>
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            if (value is DateTime)
+            if (value is DateTime d)
             {
-                DateTime d = (DateTime)value;
                 writer.WriteValue(d.ToString(_dateFormat, System.Globalization.CultureInfo.InvariantCulture));
             }
         }

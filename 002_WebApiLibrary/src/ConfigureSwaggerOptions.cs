@@ -12,12 +12,12 @@ namespace WebApiLibrary
             options.SwaggerDoc("QRPay", GetSwaggerDocInfo("QRPay"));
         }
 
-        static OpenApiInfo GetSwaggerDocInfo(string description)
+        static OpenApiInfo GetSwaggerDocInfo(string version)
         {
-            var info = new OpenApiInfo
+            return new OpenApiInfo
             {
                 Title = "QUAVONO WebAPI",
-                Version = description,
+                Version = version,
                 Description = "QUAVONO WebAPI",
                 Contact = new OpenApiContact
                 {
@@ -27,9 +27,7 @@ namespace WebApiLibrary
                 {
                     Name = "QUAVONO WebAPI"
                 }
-            };            
-
-            return info;
+            };
         }
     }
 }

@@ -31,7 +31,7 @@ namespace WebApiLibrary
             {
                 if (paymentStatus == PaymentStatus.process)
                 {
-                    if ((statusChanged.AddSeconds(mainApp.config.TimeOutSecond)) < DateTime.Now)
+                    if (statusChanged.AddSeconds(mainApp.config.TimeOutSecond) < DateTime.Now)
                     {
                         paymentStatus = PaymentStatus.connectionTimeOut;
                         statusChanged = DateTime.Now;
@@ -62,8 +62,8 @@ namespace WebApiLibrary
                 value = paymentInfos.LastOrDefault().Value;
             else
             {
-                if (paymentInfos.TryGetValue(id, out var loopObject))
-                    value = loopObject;
+                if (paymentInfos.TryGetValue(id, out var stored))
+                    value = stored;
             }
 
             if (value == null)
@@ -71,7 +71,7 @@ namespace WebApiLibrary
 
             if (value.status == PaymentStatus.process)
             {
-                if ((statusChanged.AddSeconds(mainApp.config.TimeOutSecond)) < DateTime.Now)
+                if (statusChanged.AddSeconds(mainApp.config.TimeOutSecond) < DateTime.Now)
                 {
                     value.status = PaymentStatus.connectionTimeOut;
 
@@ -94,23 +94,23 @@ namespace WebApiLibrary
             }
             else
             {
-                if (paymentInfos.TryGetValue(id, out var loopObject))
+                if (paymentInfos.TryGetValue(id, out var stored))
                 {
-                    if (((int)loopObject.status) >= (int)PaymentStatus.connectionTimeOut)
+                    if (stored.status >= PaymentStatus.connectionTimeOut)
                     {
                         paymentInfos[id] = status;
                     }
-                    else if (((int)loopObject.status) < ((int)status.status))
+                    else if (stored.status < status.status)
                     {
                         paymentInfos[id] = status;
                     }
                     else
                     {
-                        if (status.status == PaymentStatus.process && loopObject.status == PaymentStatus.process)
+                        if (status.status == PaymentStatus.process && stored.status == PaymentStatus.process)
                             throw new Exception("Этот заказ ожидает оплаты");
 
-                        if ((loopObject.status == PaymentStatus.success ||
-                            loopObject.status == PaymentStatus.approved) && (
+                        if ((stored.status == PaymentStatus.success ||
+                            stored.status == PaymentStatus.approved) && (
                             status.status == PaymentStatus.success ||
                             status.status == PaymentStatus.approved))
                             throw new Exception("Этот заказ оплачен");

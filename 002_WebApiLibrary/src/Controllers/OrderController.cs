@@ -39,9 +39,9 @@ namespace WebApiLibrary.Controllers
                     await Task.Delay(1000);
                 }
 
-                var result1 = new InvoiceResultInfo(model.Detail.guid, PaymentStatus.connectionTimeOut);
-                MainHelper.SetStatus(model.Detail.guid + model.Amount.ToString(), result1);
-                return Ok(result1);
+                var timedOut = new InvoiceResultInfo(model.Detail.guid, PaymentStatus.connectionTimeOut);
+                MainHelper.SetStatus(model.Detail.guid + model.Amount.ToString(), timedOut);
+                return Ok(timedOut);
             }
             catch (Exception ex)
             {

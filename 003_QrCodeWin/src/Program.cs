@@ -30,20 +30,20 @@ namespace QrCodeWin
             try
             {
                 Log("QrCodeWin: Main running");
-                Run1();
+                RestartAsAdministrator();
                 var config = GetAppConfig();
-                var mconfig = GetMulticardConfig();
-                app.Start(config, mconfig);
+                var multicardConfig = GetMulticardConfig();
+                app.Start(config, multicardConfig);
 
                 if (!config.ShowTaskbar)
                 {
                     try
                     {
-                        IntPtr unityHWND = Process.GetCurrentProcess().MainWindowHandle;
-                        IntPtr taskBarHWND = GetShellWindow();
+                        IntPtr windowHWND = Process.GetCurrentProcess().MainWindowHandle;
+                        IntPtr shellHWND = GetShellWindow();
                         // Parenting the main window to the shell window keeps it off the taskbar;
                         // a failure is only logged and startup goes on.
-                        SetParent(unityHWND, taskBarHWND);
+                        SetParent(windowHWND, shellHWND);
                     }
                     catch (Exception ex)
                     {
@@ -106,7 +106,7 @@ namespace QrCodeWin
                 return config;
             }
         }
-        private static void Run1()
+        private static void RestartAsAdministrator()
         {
             if (!IsAdministrator())
             {
@@ -136,10 +136,8 @@ namespace QrCodeWin
         }
         public static bool IsAdministrator()
         {
-            var identity = WindowsIdentity.GetCurrent();
-            var pricipal = new WindowsPrincipal(identity);
-            var isAdmin = pricipal.IsInRole(WindowsBuiltInRole.Administrator);
-            return isAdmin;
+            var principal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
+            return principal.IsInRole(WindowsBuiltInRole.Administrator);
         }
 
         

@@ -80,8 +80,8 @@ namespace QRPay.Helpers
                 // Past 10 MB, or while the file is locked, the name moves to "hour_i.txt" with i
                 // counting from 0, e.g. "14_0.txt", then "14_1.txt"; the first name that is
                 // missing or not locked is used.
-                bool f = true; int i = 0;
-                while (f)
+                bool searching = true; int i = 0;
+                while (searching)
                 {
                     finfo = new FileInfo(file);
                     if (finfo.Exists)
@@ -89,9 +89,9 @@ namespace QRPay.Helpers
                         if (finfo.Length > (1024 * 1024 * 10) || IsFileLocked(finfo))
                             file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs", DateTime.Now.ToString("ddMMyyyy"), DateTime.Now.Hour + "_" + i + ".txt");
                         else if (!IsFileLocked(finfo))
-                            f = false;
+                            searching = false;
                     }
-                    else f = false;
+                    else searching = false;
                     i++;
                 }
                 return file;
@@ -117,17 +117,17 @@ namespace QRPay.Helpers
 
                 // These paths are relative to the current directory, not the base directory used
                 // by getFile.
-                string[] directoriesToKeep = Directory.GetDirectories("Logs");
-                List<string> directories = new List<string>();
+                string[] existingDirectories = Directory.GetDirectories("Logs");
+                List<string> directoriesToKeep = new List<string>();
                 for (int i = 0; i < 14; i++)
                 {
-                    directories.Add(Path.Combine("Logs", today.AddDays(-i).ToString("ddMMyyyy")));
+                    directoriesToKeep.Add(Path.Combine("Logs", today.AddDays(-i).ToString("ddMMyyyy")));
                 }
-                foreach (var directory in directoriesToKeep)
+                foreach (var directory in existingDirectories)
                 {
                     // The match is an exact string compare, so a folder name in any other format
                     // is deleted too.
-                    if (!directories.Contains(directory))
+                    if (!directoriesToKeep.Contains(directory))
                     {
                         foreach (var file in Directory.GetFiles(directory))
                         {

@@ -56,7 +56,7 @@ namespace QRPay_App
             try
             {
                 this.main = main;
-                main.OrderInfoChanged += Main_OrderInfoChanged1;
+                main.OrderInfoChanged += Main_OrderInfoChanged;
                 AppConfig.Instance = JsonConvert.DeserializeObject<AppConfig>(jsonSetting);
                 MultyCardConfig.Instance = JsonConvert.DeserializeObject<MultyCardConfig>(multicardJson);
             }
@@ -65,11 +65,11 @@ namespace QRPay_App
                 Logger.Log("plugin Start", ex);
             }
         }
-        private void Main_OrderInfoChanged1(decimal amount, string url, PaymentStatus status, string jsonData, string note, string invoiceId)
+        private void Main_OrderInfoChanged(decimal amount, string url, PaymentStatus status, string jsonData, string note, string invoiceId)
         {
             try
             {
-                Main_OrderInfoChanged(new QrAppModel
+                ShowOrderInfo(new QrAppModel
                 {
                     amount = amount,
                     url = url,
@@ -82,7 +82,7 @@ namespace QRPay_App
             }
             catch (Exception ex)
             {
-                Logger.Log("plugin Main_OrderInfoChanged1 ", ex);
+                Logger.Log("plugin Main_OrderInfoChanged ", ex);
             }
         }
         private void Listener_NewStatus(string data)
@@ -90,7 +90,7 @@ namespace QRPay_App
             try
             {
                 QrAppModel qrCodeModel = JsonConvert.DeserializeObject<QrAppModel>(data);
-                Main_OrderInfoChanged(qrCodeModel);
+                ShowOrderInfo(qrCodeModel);
             }
             catch (Exception ex)
             {
@@ -99,7 +99,7 @@ namespace QRPay_App
         }
 
         //for orderInfoEvent
-        private void Main_OrderInfoChanged(QrAppModel model)
+        private void ShowOrderInfo(QrAppModel model)
         {
             try
             {
@@ -117,7 +117,7 @@ namespace QRPay_App
                     model.commissionAmount = ((model.amount / (1 - (MultyCardConfig.Instance.CommissionPercent / 100))) - model.amount);
                 }
 
-                bool isNewShow = (int)model.status < 200 && isShowWindow(model);
+                bool isNewShow = model.status < PaymentStatus.Payed && isShowWindow(model);
 
                 new Thread(() =>
                  {
@@ -142,7 +142,7 @@ namespace QRPay_App
                          informerScreen?.Info(model.note, model.status, model.InvoiceId);
                          if (informerScreen != null)
                          {
-                             if ((int)model.status >= 200)
+                             if (model.status >= PaymentStatus.Payed)
                              {
                                  Logger.Log("informerScreen must close");
                                  informerScreen.CloseScreen();
@@ -153,14 +153,14 @@ namespace QRPay_App
                      }
                      catch (Exception ex)
                      {
-                         Logger.Log("QRPay_App Main_OrderInfoChanged error", ex);
+                         Logger.Log("QRPay_App ShowOrderInfo error", ex);
                      }
                  }).Start();
 
             }
             catch (Exception ex)
             {
-                Logger.Log("QRPay_App->Main_OrderInfoChanged", ex, true);
+                Logger.Log("QRPay_App->ShowOrderInfo", ex, true);
             }
         }
 
@@ -182,7 +182,7 @@ namespace QRPay_App
                     }
                     isScreenOpening = true;
                 }
-                Thread td = new Thread(new ThreadStart(() =>
+                Thread windowThread = new Thread(new ThreadStart(() =>
                 {
                     try
                     {
@@ -222,9 +222,9 @@ namespace QRPay_App
                         Logger.Log($"QRPay_App isShowWindow error", ex);
                     }
                 }));
-                td.SetApartmentState(ApartmentState.STA);
-                td.IsBackground = true;
-                td.Start();
+                windowThread.SetApartmentState(ApartmentState.STA);
+                windowThread.IsBackground = true;
+                windowThread.Start();
             }
             catch (Exception ex)
             {

@@ -147,7 +147,7 @@ namespace QRPay_App.Forms
                             pnlAmount.Visible = false;
                         }
                     }
-                    else if ((int)model.status > 3)
+                    else if (model.status > PaymentStatus.WaitingError)
                     {
                         showViewByType(model.status);
                         pnlAmount.Visible = false;

@@ -165,7 +165,7 @@ namespace QRPay_App.Forms
                 {
                     showQr(model.url);
                 }
-                else if ((int)model.status > 3)
+                else if (model.status > PaymentStatus.WaitingError)
                 {
                     showViewByType(model.status);
                 }
@@ -373,10 +373,10 @@ namespace QRPay_App.Forms
 
                 changePosition();
                 // The window closes the app only when both hold: no command has arrived for
-                // ActiveTimeSecund seconds, and the current status value is 0xD2 or above.
+                // ActiveTimeSecund seconds, and the current status is Confirmed or above.
                 // Statuses below that, including Request, keep the window open however long it
                 // idles.
-                if (lastActiveDate.AddSeconds(activeSecund) < currentDate && (int)currentStatus >= 0xD2)
+                if (lastActiveDate.AddSeconds(activeSecund) < currentDate && currentStatus >= PaymentStatus.Confirmed)
                 {
 
                     this.InvokeIfRequired(c =>
@@ -609,9 +609,9 @@ namespace QRPay_App.Forms
                     // isHideAll hides all views. By default, each grid is visible only for its own
                     // status.
                     gridBarcode.Visibility = !isHideAll && type == PaymentStatus.Request ? Visibility.Visible : Visibility.Hidden;
-                    gridSuccess.Visibility = !isHideAll && (int)type == 0xD2 ? Visibility.Visible : Visibility.Hidden;
-                    gridCancel.Visibility = !isHideAll && (int)type == 250 || (int)type == 255 ? Visibility.Visible : Visibility.Hidden;
-                    gridWaiting.Visibility = !isHideAll && (int)type == 200 ? Visibility.Visible : Visibility.Hidden;
+                    gridSuccess.Visibility = !isHideAll && type == PaymentStatus.Confirmed ? Visibility.Visible : Visibility.Hidden;
+                    gridCancel.Visibility = !isHideAll && type == PaymentStatus.TimeOut || type == PaymentStatus.Canceled ? Visibility.Visible : Visibility.Hidden;
+                    gridWaiting.Visibility = !isHideAll && type == PaymentStatus.Approved ? Visibility.Visible : Visibility.Hidden;
                 }
                 catch (Exception e)
                 {

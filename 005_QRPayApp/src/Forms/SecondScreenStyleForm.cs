@@ -146,7 +146,7 @@ namespace QRPay_App.Forms
             {
                 // Example: while the current status is 205, a Sale update is dropped, but once the
                 // status is 210 or above any status is accepted.
-                if ((int)model.status < (int)currentStatus && (int)currentStatus < 210)
+                if (model.status < currentStatus && currentStatus < PaymentStatus.Confirmed)
                 {
                     return;
                 }
@@ -167,7 +167,7 @@ namespace QRPay_App.Forms
                 {
                     showQr(model.url);
                 }
-                else if ((int)model.status > 3)
+                else if (model.status > PaymentStatus.WaitingError)
                 {
                     showViewByType(model.status);
                 }
@@ -343,7 +343,7 @@ namespace QRPay_App.Forms
 
                 // Auto-close happens only for a final status, meaning 210 or above, after
                 // activeSecund seconds without a new command.
-                if (lastActiveDate.AddSeconds(activeSecund) < currentDate && (int)currentStatus >= 210)
+                if (lastActiveDate.AddSeconds(activeSecund) < currentDate && currentStatus >= PaymentStatus.Confirmed)
                 {
                     this.InvokeIfRequired(c =>
                     {
@@ -465,11 +465,11 @@ namespace QRPay_App.Forms
                 lblTitle.Font = new Font(lblTitle.Font.FontFamily, (float)(40 * realh / 1124d));
 
 
-                int wh = (int)(514 * Koef_h);
+                int infoSize = (int)(514 * Koef_h);
                 int local_H = (int)(100 * Koef_h);
 
-                imgInfo.Width = wh;
-                imgInfo.Height = wh;
+                imgInfo.Width = infoSize;
+                imgInfo.Height = infoSize;
                 imgInfo.Location = new Point((int)(40 * Koef_w), local_H);
 
                 imgCamera.Height = local_H;

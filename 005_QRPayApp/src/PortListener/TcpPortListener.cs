@@ -26,11 +26,11 @@ namespace QRPay_App.PortListener
                 while (isListenActive)
                 {
                     Socket client = listener.AcceptSocket();
-                    Thread ss = new Thread(() =>
+                    Thread clientThread = new Thread(() =>
                     {
                         recievedData(client);
                     });
-                    ss.Start();
+                    clientThread.Start();
                 }
             }
             catch (Exception ex)
@@ -64,9 +64,7 @@ namespace QRPay_App.PortListener
                 Logger.Log($"Qrcode recieved: " + res);
                 if (NewStatus != null && !string.IsNullOrEmpty(res))
                     NewStatus(res);
-                string text = "OK";
-                Byte[] sendBytes = new Byte[10000];
-                sendBytes = Encoding.UTF8.GetBytes(text ?? "");
+                byte[] sendBytes = Encoding.UTF8.GetBytes("OK");
                 client.Send(sendBytes);
                 client.Close();
             }
@@ -96,12 +94,6 @@ namespace QRPay_App.PortListener
                 // A message sent in several segments: the rest follows at once.
                 while (i > 0 && i < bytes.Length && client.Poll(200000, SelectMode.SelectRead) && client.Available > 0)
                     i += client.Receive(bytes, i, bytes.Length - i, SocketFlags.None);
-                byte[] res = new byte[i];
-                for (int j = 0; j < i; j++)
-                {
-                    res[j] = bytes[j];
-                }
-
                 string request = "";
                 if (i > 0)
                 {

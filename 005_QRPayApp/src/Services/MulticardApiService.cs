@@ -87,29 +87,24 @@ namespace QRPay_App.Services
             throw GetException(result, true);
         }
 
-        #region publicmethods
         void GetToken()
         {
-            using (var httpClient = new HttpClient())
+            using (var client = new HttpClient())
             {
-                using (var client = new HttpClient())
+                client.BaseAddress = new Uri(apiUrl);
+                var authcont = new TokenRequest(config.ApplicationId, config.Secret);
+                var response = client.PostAsync($"auth", getContent(authcont)).Result;
+                if (response.StatusCode == HttpStatusCode.OK)
                 {
-                    httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    client.BaseAddress = new Uri(apiUrl);
-                    var authcont = new TokenRequest(config.ApplicationId, config.Secret);
-                    var response = client.PostAsync($"auth", getContent(authcont)).Result;
-                    if (response.StatusCode == HttpStatusCode.OK)
-                    {
-                        var data = response.Content.ReadAsStringAsync().Result;
-                        var acc = JsonConvert.DeserializeObject<TokenModel>(data);
-                        token = acc.token;
-                        DateTime.TryParseExact(acc.expiry, "yyyy-MM-dd HH:mm:ss", null, System.Globalization.DateTimeStyles.None, out tokenExpireDate);
-                    }
-                    else
-                    {
-                        Logger.Log("MulticardApiService->GetToken: " + response);
-                        throw new Exception(response.StatusCode.ToString());
-                    }
+                    var data = response.Content.ReadAsStringAsync().Result;
+                    var acc = JsonConvert.DeserializeObject<TokenModel>(data);
+                    token = acc.token;
+                    DateTime.TryParseExact(acc.expiry, "yyyy-MM-dd HH:mm:ss", null, System.Globalization.DateTimeStyles.None, out tokenExpireDate);
+                }
+                else
+                {
+                    Logger.Log("MulticardApiService->GetToken: " + response);
+                    throw new Exception(response.StatusCode.ToString());
                 }
             }
         }
@@ -136,7 +131,6 @@ namespace QRPay_App.Services
 
             return client;
         }
-        #endregion
 
         #region privatemethods
         HttpContent getContent<T>(T model)
@@ -153,21 +147,20 @@ namespace QRPay_App.Services
             try
             {
                 JObject jsonData = JObject.Parse(dataStr);
-                var errorSms = jsonData["error"]?["code"]?.ToString();
-                var descriptionSms = jsonData["description"]?.ToString();
-                if (!string.IsNullOrWhiteSpace(descriptionSms))
+                var description = jsonData["description"]?.ToString();
+                if (!string.IsNullOrWhiteSpace(description))
                 {
-                    return (new Exception(descriptionSms));
+                    return new Exception(description);
                 }
-                var detailsSms = jsonData["error"]?["details"]?.ToString();
-                if (!string.IsNullOrWhiteSpace(detailsSms))
+                var details = jsonData["error"]?["details"]?.ToString();
+                if (!string.IsNullOrWhiteSpace(details))
                 {
-                    return (new Exception(detailsSms));
+                    return new Exception(details);
                 }
             }
             catch
             { }
-            return (new Exception(statusCode.ToString() + " -> " + dataStr));
+            return new Exception(statusCode.ToString() + " -> " + dataStr);
         }
         #endregion
 

@@ -4,7 +4,6 @@ namespace QRPay_App.Services
 {
     public class TokenModel
     {
-        #region Json
         public string token { get; set; }
         public string role { get; set; }
         public string expiry { get; set; }
@@ -36,5 +35,4 @@ namespace QRPay_App.Services
         public string ErrorMessage { get; set; }
         public string details { get; set; }
     }
-    #endregion
 }

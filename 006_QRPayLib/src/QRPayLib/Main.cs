@@ -58,7 +58,7 @@ namespace QRPayLib
         private PostTerminalApiService postTerminalService;
         private AppSetting appSetting;
         private MultyCardConfig multyCardConfig;
-        private DCConfig ddConfig;
+        private DCConfig dcConfig;
         private PostTerminalConfig postConfig;
         private VirtualPosConfig virtualPosConfig;
         private AppConfig qrAppConfig;
@@ -83,7 +83,7 @@ namespace QRPayLib
                 // these fields without null checks. UpdateInfo has no such fallback.
                 appSetting = configuration.GetSection("AppInfo").Get<AppSetting>() ?? new AppSetting();
                 multyCardConfig = configuration.GetSection("MultyCard").Get<MultyCardConfig>() ?? new MultyCardConfig();
-                ddConfig = configuration.GetSection("DCConfig").Get<DCConfig>() ?? new DCConfig();
+                dcConfig = configuration.GetSection("DCConfig").Get<DCConfig>() ?? new DCConfig();
                 postConfig = configuration.GetSection("PostTerminal").Get<PostTerminalConfig>() ?? new PostTerminalConfig();
                 virtualPosConfig = configuration.GetSection("VirtualPos").Get<VirtualPosConfig>() ?? new VirtualPosConfig();
                 qrAppConfig = configuration.GetSection("QrAppConfig").Get<AppConfig>() ?? new AppConfig();
@@ -136,7 +136,7 @@ namespace QRPayLib
                     cancelListener.Start();
                 }
 
-                loadPlugns();
+                loadPlugins();
                 Logger.Log("QrPayLibStart Allplugins started", false);
             }
             catch (Exception ex)
@@ -170,7 +170,7 @@ namespace QRPayLib
                         {
                             // Each tick creates a new service instance and makes one status
                             // request for the current invoice.
-                            var status = new DushanbeCityService(ddConfig).RecieptStatus(currentOrder?.invoiceId, currentOrder.Amount);
+                            var status = new DushanbeCityService(dcConfig).RecieptStatus(currentOrder?.invoiceId, currentOrder.Amount);
                             if (status.success)
                             {
                                 Logger.Log("DushanbeCityService success", false);
@@ -277,7 +277,7 @@ namespace QRPayLib
                 if (now.Second % 10 == 0 || now.Second % 10 == 1)
                 {
                     var fiscal =  new FiscalRepository(fiscalSetting, multyCardConfig);
-                    fiscal.SendFixalData();
+                    fiscal.SendFiscalData();
                 }
 
                 // Runs on the tick in the first three seconds of each hour: the ticks are 3000 ms
@@ -296,13 +296,13 @@ namespace QRPayLib
             }
         }
 
-        private void loadPlugns()
+        private void loadPlugins()
         {
             try
             {
-                var pl = new PluginService(configuration);
-                cashes = pl.GetOrderSenderPlugin();
-                pl.GetDesktopPluginAndStart(this);
+                var pluginService = new PluginService(configuration);
+                cashes = pluginService.GetOrderSenderPlugin();
+                pluginService.GetDesktopPluginAndStart(this);
                 // Every order sender plugin feeds the same handlers, so all registers share the
                 // single currentOrder.
                 foreach (IOrderSender sender in cashes)
@@ -316,7 +316,7 @@ namespace QRPayLib
             }
             catch (Exception e)
             {
-                Logger.Log("loadPlugns error", e, true);
+                Logger.Log("loadPlugins error", e, true);
             }
         }
 
@@ -324,10 +324,10 @@ namespace QRPayLib
         {
             try
             {
-                var fisDriveAPI = new FiscalDriveAPI(virtualPosConfig.Url, virtualPosConfig.FactoryId);
+                var fiscalDriveAPI = new FiscalDriveAPI(virtualPosConfig.Url, virtualPosConfig.FactoryId);
                 // Blocks on the async close. The session flag is reset so that the next fiscal
                 // receipt opens a new Z report first.
-                _ = fisDriveAPI.CloseZReport().Result;
+                _ = fiscalDriveAPI.CloseZReport().Result;
                 isOpenPosSession = false;
             }
             catch (Exception ex)
@@ -351,7 +351,7 @@ namespace QRPayLib
                     lastOrderInfo = new LastOrderInfo(uuid, PaymentStatus.InProcess);
 
                     Logger.Log($"New amount: {amount}");
-                    fillPackegeCode(model);
+                    fillPackageCode(model);
                     // The decimal amount is truncated to an int, so 1500.75 is stored as 1500.
                     currentOrder = OrderData.New((int)amount, model);
                     var notcreated = "";
@@ -396,7 +396,7 @@ namespace QRPayLib
                         var orderDetail = new OrderDetail();
                         orderDetail.Fill(model);
 
-                        var res = new DushanbeCityService(ddConfig).CreateReciept(amount, orderDetail);
+                        var res = new DushanbeCityService(dcConfig).CreateReciept(amount, orderDetail);
                         if (!string.IsNullOrEmpty(res.uuid))
                         {
                             currentOrder.SetInvoiceData(res.uuid, res.checkout_url, res.phone);
@@ -507,16 +507,16 @@ namespace QRPayLib
                 // Takes a deep copy of the current order through a JSON round trip. Other threads
                 // (the timer, the terminal task, the cancel listener) can replace currentOrder
                 // while this method runs, so everything below reads the snapshot. Changes made to
-                // the copy, such as IsSendedToFix set inside getFixData, are not written back to
+                // the copy, such as IsSendedToFix set inside getFiscalData, are not written back to
                 // currentOrder; the lock keeps a second report from fiscalizing it again.
                 var copiedOrder = JsonConvert.DeserializeObject<OrderData>(JsonConvert.SerializeObject(currentOrder));
 
-                Logger.Log("getFixData: ");
+                Logger.Log("getFiscalData: ");
                 // Fiscalization and storing the fiscal record happen only for Payed or
                 // TerminalPayed.
                 if (model.status == PaymentStatus.Payed || model.status == PaymentStatus.TerminalPayed)
                 {
-                    fiscalInfo = getFixData(copiedOrder.invoiceId, copiedOrder);
+                    fiscalInfo = getFiscalData(copiedOrder.invoiceId, copiedOrder);
                     var fiscal = new FiscalRepository(fiscalSetting, multyCardConfig);
                     fiscal.CreateData(copiedOrder);
                 }
@@ -611,7 +611,7 @@ namespace QRPayLib
         /// codes are filled in before OrderData.New reads the model. Exceptions are caught here and
         /// never reach the caller.
         /// </summary>
-        private async void fillPackegeCode(OrderInfo model)
+        private async void fillPackageCode(OrderInfo model)
         {
             try
             {
@@ -627,7 +627,7 @@ namespace QRPayLib
             }
             catch (Exception ex)
             {
-                Logger.Log("fillPackegeCode", ex);
+                Logger.Log("fillPackageCode", ex);
             }
         }
 
@@ -713,7 +713,7 @@ namespace QRPayLib
             }
         }
 
-        private string getFixData(string uuid, OrderData orderData)
+        private string getFiscalData(string uuid, OrderData orderData)
         {
             try
             {
@@ -761,7 +761,7 @@ namespace QRPayLib
                     }
                     catch (Exception ex)
                     {
-                        Logger.Log("getFixData open-> " + uuid, ex, true);
+                        Logger.Log("getFiscalData open-> " + uuid, ex, true);
                     }
                 }
                 // Последний этап - SendSaleReceipt
@@ -780,10 +780,10 @@ namespace QRPayLib
                 {
                     // Quantity is sent as count times 1000, for example 1.5 becomes 1500. VAT is the
                     // tax included in the line's price times count, at VATPercent.
-                    receipt.Items.Add(new CaldaFen.Item { Amount = (int)(item.count * 1000), Barcode = "", CommissionInfo = new CommissionInfo { PINFL = "", TIN = "" }, Discount = 0, Label = "", Name = item.name, PackageCode = item.packageCode, Price = (int)item.price, Other = 0, SPIC = item.mxik, Units = 1, VAT = (int)Math.Round(item.price * item.count * item.TaxInt / (100 + item.TaxInt)), VATPercent = (int)item.TaxInt });
+                    receipt.Items.Add(new CaldaFen.Item { Amount = (int)(item.count * 1000), Barcode = "", CommissionInfo = new CommissionInfo { PINFL = "", TIN = "" }, Discount = 0, Label = "", Name = item.name, PackageCode = item.packageCode, Price = (int)item.price, Other = 0, SPIC = item.mxik, Units = 1, VAT = (int)Math.Round(item.price * item.count * item.TaxInt / (100 + item.TaxInt)), VATPercent = item.TaxInt });
                 }
 
-                Logger.Log("getFixData ->SendSaleReceipt->receipt-> " + uuid + " " + JsonConvert.SerializeObject(receipt), true);
+                Logger.Log("getFiscalData ->SendSaleReceipt->receipt-> " + uuid + " " + JsonConvert.SerializeObject(receipt), true);
                 var fix = new FiscalDriveAPI(virtualPosConfig.Url, virtualPosConfig.FactoryId).SendSaleReceipt(receipt).Result;
                 if (fix.Error != null)
                 {
@@ -793,7 +793,7 @@ namespace QRPayLib
                     {
                         isOpenPosSession = false;
                         orderData.IsSendedToFix = false;
-                        return getFixData(uuid, orderData);
+                        return getFiscalData(uuid, orderData);
                     }
                     // isRepeatTimePast allows the time-past error one extra attempt per run of
                     // failures. Any outcome that reaches the reset below clears the flag for the
@@ -802,14 +802,14 @@ namespace QRPayLib
                     {
                         isRepeatTimePast = true;
                         orderData.IsSendedToFix = false;
-                        return getFixData(uuid, orderData);
+                        return getFiscalData(uuid, orderData);
                     }
                 }
                 isRepeatTimePast = false;
 
                 var returnData = JsonConvert.SerializeObject(fix);
 
-                Logger.Log("getFixData ->SendSaleReceipt-> " + uuid + ": " + returnData, true);
+                Logger.Log("getFiscalData ->SendSaleReceipt-> " + uuid + ": " + returnData, true);
                 // The QR link from the fiscal register goes back to the payment provider under the
                 // invoice id. An empty string is sent when there is no result.
                 cash_SetOrderFiscal(uuid, fix.Result?.QRCodeURL ?? "", 0);
@@ -818,7 +818,7 @@ namespace QRPayLib
             }
             catch (Exception ex)
             {
-                Logger.Log("getFixData-> " + uuid, ex, true);
+                Logger.Log("getFiscalData-> " + uuid, ex, true);
                 return "";
             }
         }
@@ -828,8 +828,8 @@ namespace QRPayLib
             try
             {
                 Logger.Log($"Main setOrderFiscal from plugin: id: {uuid} f:{fiscalData} a:{app}", true);
-                var multycardRepo = new MulticardApiService(multyCardConfig);
-                multycardRepo.SetFiscalReciept(uuid, fiscalData);
+                var multicardService = new MulticardApiService(multyCardConfig);
+                multicardService.SetFiscalReciept(uuid, fiscalData);
             }
             catch (Exception ex)
             {

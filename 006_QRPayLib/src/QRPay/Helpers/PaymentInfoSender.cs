@@ -92,14 +92,14 @@ namespace QRPay.Helpers
         {
             try
             {
-                var dt = DateTime.Now.AddDays(-7);
+                var cutoff = DateTime.Now.AddDays(-7);
                 using var db = new QRContext();
-                var logs = db.Logs.Where(w => w.CreateDate < dt).ToList();
+                var logs = db.Logs.Where(w => w.CreateDate < cutoff).ToList();
                 db.Logs.RemoveRange(logs);
-                var paymentLogs = db.PaymentLogs.Where(w => w.CreateDate < dt).ToList();
+                var paymentLogs = db.PaymentLogs.Where(w => w.CreateDate < cutoff).ToList();
                 db.PaymentLogs.RemoveRange(paymentLogs);
                 // Confirmed payments not yet sent stay until SendData has reported them.
-                var payments = db.Payments.Where(w => w.CreateDate < dt && (w.IsSended || w.Status != PayStatus.Confirmed)).ToList();
+                var payments = db.Payments.Where(w => w.CreateDate < cutoff && (w.IsSended || w.Status != PayStatus.Confirmed)).ToList();
                 db.Payments.RemoveRange(payments);
                 db.SaveChanges();
 

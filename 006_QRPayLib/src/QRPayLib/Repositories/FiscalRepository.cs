@@ -66,7 +66,7 @@ namespace QRPayLib.Repositories
         // В фоне запускается процесс, который привязывает чек фискальному устройству,
         // Устанавливает фискальный номер чека для оплаты в базу bravinia (может быть сделать триггер)
         // или сразу срабатывает при отправке ордера в базу
-        public void SendFixalData()
+        public void SendFiscalData()
         {
             // The same IsAccess switch guards the send-back step.
             if (!_setting.IsAccess)
@@ -104,16 +104,16 @@ namespace QRPayLib.Repositories
 
                             // Привязка чека к фискальному принтеру
                             var paymentType = payments.FirstOrDefault(f => f.OrderId == item.OrderId)?.Type ?? QRPay_Base.Enums.PaymentMethod.Multicard;
-                            Logger.Log("SendFixalData: start...");
+                            Logger.Log("SendFiscalData: start...");
                             if (paymentType == QRPay_Base.Enums.PaymentMethod.Multicard)
                             {
-                                Logger.Log("SendFixalData Multicard: start...");
-                                MulticardApiService multicardApiService = new QRPayLib.Services.MulticardService.MulticardApiService(_config);
+                                Logger.Log("SendFiscalData Multicard: start...");
+                                MulticardApiService multicardApiService = new MulticardApiService(_config);
                                 multicardApiService.SetFiscalReciept(invoice, item.FiscalUrl);
                             }
                             else if (paymentType == QRPay_Base.Enums.PaymentMethod.UzQrRahmat)
                             {
-                                Logger.Log("SendFixalData UzQrRahmat: start...");
+                                Logger.Log("SendFiscalData UzQrRahmat: start...");
                                 UzQrApiService uzQrApiService = new UzQrApiService(_config);
                                 uzQrApiService.SetFiscalReceipt(invoice, item.FiscalUrl);
                             }
@@ -137,7 +137,7 @@ namespace QRPayLib.Repositories
             }
             catch (Exception err)
             {
-                Logger.Log("FiscalRepository sendFixalData error: ", err);
+                Logger.Log("FiscalRepository sendFiscalData error: ", err);
             }
         }
 
@@ -270,8 +270,8 @@ namespace QRPayLib.Repositories
             }
             else
             {
-                MulticardApiService qp = new MulticardApiService(_config);
-                var recieptRes = qp.RecieptStatus(orderData.invoiceId);
+                MulticardApiService multicardApiService = new MulticardApiService(_config);
+                var recieptRes = multicardApiService.RecieptStatus(orderData.invoiceId);
 
                 // If no phone has come back yet, this waits 2 seconds and re-enters CreateData, up
                 // to five times in total. After that, the row is inserted without a phone.
@@ -347,7 +347,7 @@ namespace QRPayLib.Repositories
         {
             List<RkOrder> items = new List<RkOrder>();
             // One numbered placeholder is made per id, so three ids give "@id0,@id1,@id2".
-            // SendFixalData returns early on an empty list before this runs.
+            // SendFiscalData returns early on an empty list before this runs.
             var ids = string.Join(",", orderIds.Select((s, i) => "@id" + i));
 
             if (_setting.Version == 0)

@@ -30,9 +30,9 @@ namespace QRPay.Services.PaymeService
                     new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
                 httpClient.DefaultRequestHeaders.Add("X-Auth", _settings.MerchantId + ":" + _settings.PaymeKey);
                 var jsonData = Newtonsoft.Json.JsonConvert.SerializeObject(model);
-                var even = new HttpRequestMessage(HttpMethod.Post, "api");
-                even.Content = new StringContent(jsonData, Encoding.UTF8, "application/json");
-                var response = httpClient.SendAsync(even).Result;
+                var request = new HttpRequestMessage(HttpMethod.Post, "api");
+                request.Content = new StringContent(jsonData, Encoding.UTF8, "application/json");
+                var response = httpClient.SendAsync(request).Result;
                 if (response.IsSuccessStatusCode)
                 {
                     var responseString = response.Content.ReadAsStringAsync().Result;
@@ -68,9 +68,9 @@ namespace QRPay.Services.PaymeService
                     model.Params.Id = recipt.PaymeId;
                     model.Params.Phone = recipt.Phone;
                     var jsonData = Newtonsoft.Json.JsonConvert.SerializeObject(model);
-                    var even = new HttpRequestMessage(HttpMethod.Post, "api");
-                    even.Content = new StringContent(jsonData, Encoding.UTF8, "application/json");
-                    var response = httpClient.SendAsync(even).Result;
+                    var request = new HttpRequestMessage(HttpMethod.Post, "api");
+                    request.Content = new StringContent(jsonData, Encoding.UTF8, "application/json");
+                    var response = httpClient.SendAsync(request).Result;
                     if (response.IsSuccessStatusCode)
                     {
                         var responseString = response.Content.ReadAsStringAsync().Result;
@@ -106,9 +106,9 @@ namespace QRPay.Services.PaymeService
                 model.id = DateTime.Now.Ticks.ToString();
                 model.Params.Id = recipt.PaymeId;
                 var jsonData = Newtonsoft.Json.JsonConvert.SerializeObject(model);
-                var even = new HttpRequestMessage(HttpMethod.Post, "api");
-                even.Content = new StringContent(jsonData, Encoding.UTF8, "application/json");
-                var response = httpClient.SendAsync(even).Result;
+                var request = new HttpRequestMessage(HttpMethod.Post, "api");
+                request.Content = new StringContent(jsonData, Encoding.UTF8, "application/json");
+                var response = httpClient.SendAsync(request).Result;
                 if (response.IsSuccessStatusCode)
                 {
                     var responseString = response.Content.ReadAsStringAsync().Result;

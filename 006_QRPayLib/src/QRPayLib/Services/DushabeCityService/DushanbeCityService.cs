@@ -169,9 +169,8 @@ namespace QRPayLib.Services.DushabeCityService
         {
             try
             {
-                var token = JObject.Parse(dataStr);
-                var errCode = token["error"]?["code"]?.ToString();
-                var message = token["description"]?.ToString();
+                var json = JObject.Parse(dataStr);
+                var message = json["description"]?.ToString();
                 if (!string.IsNullOrWhiteSpace(message))
                 {
                     return new Exception(message);

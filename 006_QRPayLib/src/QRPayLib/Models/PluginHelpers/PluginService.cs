@@ -66,25 +66,20 @@ namespace QRPayLib.Models.PluginHelpers
                         // Needs a public parameterless constructor; otherwise this throws.
                         object obj = Activator.CreateInstance(type);
 
-                        if (obj is IOrderSender)
+                        if (obj is IOrderSender sender)
                         {
-                            IOrderSender printing = (IOrderSender)obj;
+                            string settingJson = "";
 
-                            if (printing != null)
+                            if (plugin.Setting != null)
                             {
-                                string settingJson = "";
-
-                                if (plugin.Setting != null)
-                                {
-                                    settingJson = JsonConvert.SerializeObject(plugin.Setting);
-                                }
-
-                                // Start runs on a thread-pool task that is not awaited, so the
-                                // sender is returned before it has started; an exception it
-                                // throws is logged.
-                                Task.Run(() => printing.Start(settingJson)).ContinueWith(t => Logger.Log("plugin start: " + plugin.Name, t.Exception, true), TaskContinuationOptions.OnlyOnFaulted);
-                                result.Add(printing);
+                                settingJson = JsonConvert.SerializeObject(plugin.Setting);
                             }
+
+                            // Start runs on a thread-pool task that is not awaited, so the
+                            // sender is returned before it has started; an exception it
+                            // throws is logged.
+                            Task.Run(() => sender.Start(settingJson)).ContinueWith(t => Logger.Log("plugin start: " + plugin.Name, t.Exception, true), TaskContinuationOptions.OnlyOnFaulted);
+                            result.Add(sender);
                         }
                     }
                 }
@@ -131,23 +126,18 @@ namespace QRPayLib.Models.PluginHelpers
 
                         object obj = Activator.CreateInstance(type);
 
-                        if (obj is IDesktopInterface)
+                        if (obj is IDesktopInterface desktop)
                         {
-                            IDesktopInterface printing = (IDesktopInterface)obj;
+                            string settingJson = "";
 
-                            if (printing != null)
+                            if (plugin.Setting != null)
                             {
-                                string settingJson = "";
-
-                                if (plugin.Setting != null)
-                                {
-                                    settingJson = JsonConvert.SerializeObject(plugin.Setting);
-                                }
-
-                                // An empty JSON object is always passed as the third argument.
-                                printing.Start(main, settingJson, "{}");
-                                result.Add(printing);
+                                settingJson = JsonConvert.SerializeObject(plugin.Setting);
                             }
+
+                            // An empty JSON object is always passed as the third argument.
+                            desktop.Start(main, settingJson, "{}");
+                            result.Add(desktop);
                         }
                     }
                 }

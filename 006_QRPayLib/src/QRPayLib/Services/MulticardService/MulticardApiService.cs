@@ -34,8 +34,7 @@ namespace QRPayLib.Services.MulticardService
                 string resultContentString = result.Content.ReadAsStringAsync().GetAwaiter().GetResult();
                 Logger.Log("QRPayLib.MulticardApiService->CreateReceipt: success: " + resultContentString);
 
-                var deserializResult = JsonConvert.DeserializeObject<BaseResponse<RecieptResult>>(resultContentString);
-                return deserializResult;
+                return JsonConvert.DeserializeObject<BaseResponse<RecieptResult>>(resultContentString);
             }
             else if (result.StatusCode == HttpStatusCode.Unauthorized && !isRetry)
             {
@@ -62,8 +61,7 @@ namespace QRPayLib.Services.MulticardService
                 string resultContentString = result.Content.ReadAsStringAsync().Result;
                 Logger.Log("QRPayLib.MulticardApiService->ActivateOrder: success: " + resultContentString);
 
-                var deserializResult = JsonConvert.DeserializeObject<BaseResponse<InfoModel>>(resultContentString);
-                return deserializResult;
+                return JsonConvert.DeserializeObject<BaseResponse<InfoModel>>(resultContentString);
             }
             else if (result.StatusCode == HttpStatusCode.Unauthorized && !isRetry)
             {
@@ -126,20 +124,17 @@ namespace QRPayLib.Services.MulticardService
         }
 
         /// <summary>
-        /// The auth request uses client1, whose headers are not set; the Accept header is set on
-        /// client, which is never used. A failure throws the status code as the message.
+        /// The auth request sets no headers of its own. A failure throws the status code as the
+        /// message.
         /// </summary>
         void GetToken()
         {
-            using (HttpClient client = new HttpClient())
-            using (var client1 = new HttpClient())
+            using (var client = new HttpClient())
             {
-                client.DefaultRequestHeaders.Accept.
-                    Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                client1.BaseAddress = new Uri(apiUrl);
+                client.BaseAddress = new Uri(apiUrl);
                 var body = new TokenRequest(config.ApplicationId, config.Secret);
 
-                var result = client1.PostAsync("auth", getContent(body)).Result;
+                var result = client.PostAsync("auth", getContent(body)).Result;
 
                 if (result.IsSuccessStatusCode)
                 {
@@ -210,7 +205,6 @@ namespace QRPayLib.Services.MulticardService
             try
             {
                 JObject result = JObject.Parse(dataStr);
-                var code = result["error"]?["code"]?.ToString();
                 var desc = result["description"]?.ToString();
                 if (!string.IsNullOrWhiteSpace(desc))
                 {

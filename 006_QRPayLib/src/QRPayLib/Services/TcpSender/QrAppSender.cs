@@ -115,14 +115,14 @@ namespace QRPayLib.Services.TcpSender
                     }
                     Thread.Sleep(1000);
                 }
-                string wsMessage = JsonConvert.SerializeObject(model);
-                using (TcpClient wsClient = new TcpClient(qrAppConfig.IpListener, qrAppConfig.PortListener))
+                string message = JsonConvert.SerializeObject(model);
+                using (TcpClient client = new TcpClient(qrAppConfig.IpListener, qrAppConfig.PortListener))
                 {
-                    NetworkStream stream = wsClient.GetStream();
-                    byte[] wsMessageBytes = Encoding.UTF8.GetBytes(wsMessage);
-                    stream.Write(wsMessageBytes, 0, wsMessageBytes.Length);
-                    byte[] received = new byte[wsClient.ReceiveBufferSize];
-                    stream.Read(received, 0, wsClient.ReceiveBufferSize);
+                    NetworkStream stream = client.GetStream();
+                    byte[] messageBytes = Encoding.UTF8.GetBytes(message);
+                    stream.Write(messageBytes, 0, messageBytes.Length);
+                    byte[] received = new byte[client.ReceiveBufferSize];
+                    stream.Read(received, 0, client.ReceiveBufferSize);
                 }
             }
             catch (Exception ex)
@@ -130,34 +130,31 @@ namespace QRPayLib.Services.TcpSender
                 Logger.Log("QrAppSender-> send: ", ex);
             }
         }
-        private bool programIsRunning(string fullPath)
+        private bool programIsRunning(string exeName)
         {
-            string file = getFileFullPath(fullPath);
+            string file = getFileFullPath(exeName);
             if (!File.Exists(file))
             {
                 return false;
             }
-            Path.GetDirectoryName(file);
             string procName = Path.GetFileNameWithoutExtension(file).ToLower();
-            bool result = false;
             if (Process.GetProcessesByName(procName).Count() > 0)
             {
                 return true;
             }
             Logger.Log("ExeName" + file);
-            return result;
+            return false;
         }
         private static string getFileFullPath(string fileName)
         {
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileName);
         }
         
-        public static void StopProgram(string fullPath)
+        public static void StopProgram(string exeName)
         {
             try
             {
-                string filePath = getFileFullPath(fullPath);
-                Path.GetDirectoryName(filePath);
+                string filePath = getFileFullPath(exeName);
                 Process[] processesByName = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(filePath).ToLower());
                 foreach (Process process in processesByName)
                 {

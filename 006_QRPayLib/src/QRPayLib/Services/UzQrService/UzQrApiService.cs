@@ -33,7 +33,7 @@ namespace QRPayLib.Services.UzQrService
                 MaxRetryAttempts = 3,
                 Delay = TimeSpan.FromSeconds(2.0),
                 BackoffType = DelayBackoffType.Exponential,
-                ShouldHandle = new PredicateBuilder<HttpResponseMessage>().HandleResult((HttpResponseMessage response) => (int)response.StatusCode >= 500)
+                ShouldHandle = new PredicateBuilder<HttpResponseMessage>().HandleResult(response => (int)response.StatusCode >= 500)
             })
                 .AddTimeout(TimeSpan.FromMinutes(1.0))
                 .Build();
@@ -46,7 +46,7 @@ namespace QRPayLib.Services.UzQrService
             using HttpClient client = GetClient();
             UzQrPaymentModel model = new UzQrPaymentModel
             {
-                amount = (decimal)rkModel.orderSum,
+                amount = rkModel.orderSum,
                 guid = rkModel.guid.Replace("{", "").Replace("}", ""),
                 ofd = (from s in rkModel.items
                         select new OfdModel
@@ -55,22 +55,22 @@ namespace QRPayLib.Services.UzQrService
                             mxik = s.mxik,
                             name = s.name,
                             package_code = s.packageCode,
-                            price = (decimal)s.price,
-                            vat = (decimal)s.TaxInt,
-                            total = ((decimal)s.price) * s.count
+                            price = s.price,
+                            vat = s.TaxInt,
+                            total = s.price * s.count
                         }).ToList()
             };
-            if (model.ofd.Sum((OfdModel x) => x.total) != model.amount)
+            if (model.ofd.Sum(x => x.total) != model.amount)
             {
                 model.ofd = null;
             }
             Logger.Log("CreateReceipt request body: " + JsonConvert.SerializeObject(model), writeConsole: false);
             using HttpResponseMessage result = resiliencePipeline.Execute(() => client.PostAsync($"/tips/store/{config.StoreId}/order/qronline", GetContent(model)).GetAwaiter().GetResult());
-            string text = result.Content.ReadAsStringAsync().GetAwaiter().GetResult();
-            Logger.Log("CreateReceipt response: " + text, writeConsole: false);
+            string body = result.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+            Logger.Log("CreateReceipt response: " + body, writeConsole: false);
             if (result.IsSuccessStatusCode)
             {
-                BaseResponse<UzQrResultModel> baseResponse = JsonConvert.DeserializeObject<BaseResponse<UzQrResultModel>>(text);
+                BaseResponse<UzQrResultModel> baseResponse = JsonConvert.DeserializeObject<BaseResponse<UzQrResultModel>>(body);
                 if (baseResponse.success)
                 {
                     PaymentLog newLog = new PaymentRepository().CreateLog(JsonConvert.SerializeObject(rkModel));
@@ -87,8 +87,8 @@ namespace QRPayLib.Services.UzQrService
                 GetToken();
                 return CreateReceipt(amount, rkModel, true);
             }
-            Logger.Log($"CreateReceipt error. Status: {(int)result.StatusCode}, Body: {text}");
-            throw new Exception($"{(int)result.StatusCode} {text}");
+            Logger.Log($"CreateReceipt error. Status: {(int)result.StatusCode}, Body: {body}");
+            throw new Exception($"{(int)result.StatusCode} {body}");
         }
 
         /// <summary>
@@ -131,10 +131,10 @@ namespace QRPayLib.Services.UzQrService
             using HttpClient client = GetClient();
             Logger.Log("ReceiptStatus request uuid: " + uuid);
             using HttpResponseMessage result = resiliencePipeline.Execute(() => client.GetAsync($"/tips/store/{config.StoreId}/order/qronline/{uuid}").GetAwaiter().GetResult());
-            string text = result.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+            string body = result.Content.ReadAsStringAsync().GetAwaiter().GetResult();
             if (result.IsSuccessStatusCode)
             {
-                BaseResponse<UzQrResultModel> baseResponse = JsonConvert.DeserializeObject<BaseResponse<UzQrResultModel>>(text);
+                BaseResponse<UzQrResultModel> baseResponse = JsonConvert.DeserializeObject<BaseResponse<UzQrResultModel>>(body);
                 Logger.Log("ReceiptStatus response " + uuid + " -> " + baseResponse?.data?.status);
                 return baseResponse;
             }
@@ -145,29 +145,29 @@ namespace QRPayLib.Services.UzQrService
                 GetToken();
                 return ReceiptStatus(uuid, true);
             }
-            Logger.Log($"ReceiptStatus response uuid: {uuid} -> {text} -> {result.StatusCode}");
-            BaseResponse<UzQrResultModel> baseResponse2 = JsonConvert.DeserializeObject<BaseResponse<UzQrResultModel>>(text);
-            bool isNotFound = baseResponse2?.error?.code == PaymentErrorCode.ERROR_NOT_FOUND.ToString();
+            Logger.Log($"ReceiptStatus response uuid: {uuid} -> {body} -> {result.StatusCode}");
+            BaseResponse<UzQrResultModel> errorResponse = JsonConvert.DeserializeObject<BaseResponse<UzQrResultModel>>(body);
+            bool isNotFound = errorResponse?.error?.code == PaymentErrorCode.ERROR_NOT_FOUND.ToString();
             if (isNotFound)
             {
-                baseResponse2.data = new UzQrResultModel { status = PaymentInfoStatus.canceled.ToString() };
+                errorResponse.data = new UzQrResultModel { status = PaymentInfoStatus.canceled.ToString() };
             }
-            return baseResponse2;
+            return errorResponse;
         }
 
         public BaseResponse<bool> SetFiscalReceipt(string uuid, string fiscalUrl, bool isRetry = false)
         {
-            i<string> model = new i<string>(fiscalUrl);
+            UrlModel<string> model = new UrlModel<string>(fiscalUrl);
             using HttpClient client = GetClient();
-            string text = $"/tips/store/{config.StoreId}/order/qronline/{uuid}/fiscal";
-            Logger.Log("SetFiscalReceipt request url: " + text + ", body: " + JsonConvert.SerializeObject(model));
-            HttpRequestMessage requestMessage = new HttpRequestMessage(new HttpMethod("PATCH"), text)
+            string path = $"/tips/store/{config.StoreId}/order/qronline/{uuid}/fiscal";
+            Logger.Log("SetFiscalReceipt request url: " + path + ", body: " + JsonConvert.SerializeObject(model));
+            HttpRequestMessage requestMessage = new HttpRequestMessage(new HttpMethod("PATCH"), path)
             {
                 Content = GetContent(model)
             };
             using HttpResponseMessage result = client.SendAsync(requestMessage).GetAwaiter().GetResult();
-            string text2 = result.Content.ReadAsStringAsync().GetAwaiter().GetResult();
-            Logger.Log("SetFiscalReceipt response: " + text2);
+            string body = result.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+            Logger.Log("SetFiscalReceipt response: " + body);
             if (result.IsSuccessStatusCode)
             {
                 return new BaseResponse<bool>
@@ -182,15 +182,15 @@ namespace QRPayLib.Services.UzQrService
                 GetToken();
                 return SetFiscalReceipt(uuid, fiscalUrl, true);
             }
-            Logger.Log($"SetFiscalReceipt error. Status: {(int)result.StatusCode}, Body: {text2}");
-            if (!string.IsNullOrEmpty(text2) && text2.Contains("Фискальный чек уже имеется"))
+            Logger.Log($"SetFiscalReceipt error. Status: {(int)result.StatusCode}, Body: {body}");
+            if (!string.IsNullOrEmpty(body) && body.Contains("Фискальный чек уже имеется"))
             {
                 return new BaseResponse<bool>
                 {
                     data = true
                 };
             }
-            throw new Exception($"{(int)result.StatusCode} {text2}");
+            throw new Exception($"{(int)result.StatusCode} {body}");
         }
 
         private HttpClient GetClient()
@@ -218,15 +218,15 @@ namespace QRPayLib.Services.UzQrService
             httpClient.Timeout = TimeSpan.FromMinutes(1.0);
             TokenRequest requestTokenModel = new TokenRequest(config.ApplicationId, config.Secret);
             using HttpResponseMessage result = httpClient.PostAsync("auth", GetContent(requestTokenModel)).GetAwaiter().GetResult();
-            string text = result.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+            string body = result.Content.ReadAsStringAsync().GetAwaiter().GetResult();
             if (result.IsSuccessStatusCode)
             {
-                TokenModel tokenModel = JsonConvert.DeserializeObject<TokenModel>(text);
+                TokenModel tokenModel = JsonConvert.DeserializeObject<TokenModel>(body);
                 token = tokenModel.token;
                 Main.memoryToken.TryAdd("UzQrApiService", token);
                 return;
             }
-            Logger.Log($"GetToken error {result.StatusCode}. Body: {text}");
+            Logger.Log($"GetToken error {result.StatusCode}. Body: {body}");
             throw new Exception(result.StatusCode.ToString());
         }
 

@@ -21,9 +21,9 @@ namespace QRPayLib.Services.UzQrService.Models
     /// <summary>
     /// The body that sets an invoice's fiscal receipt: { "url": ... }.
     /// </summary>
-    public class i<T>
+    public class UrlModel<T>
     {
-        public i(T url)
+        public UrlModel(T url)
         {
             this.url = url;
         }

@@ -13,19 +13,17 @@ namespace QrPayLoader.Helper
             StopProgram("QrPayPaymentAgg.exe");
         }
 
-        private void StopProgram(string fullPath)
+        private void StopProgram(string fileName)
         {
             try
             {
-                var path = getFileFullPath(fullPath);
-                var workPath = Path.GetDirectoryName(path);
-                Process[] proc;
+                var path = getFileFullPath(fileName);
                 // Processes are matched by file name only, for example "qrcodewin". The folder
                 // part of the path is not used in the match.
-                proc = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(path).ToLower());
-                foreach (Process pr in proc)
+                Process[] processes = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(path).ToLower());
+                foreach (Process process in processes)
                 {
-                    pr.Kill();
+                    process.Kill();
                 }
             }
             catch(Exception ex)

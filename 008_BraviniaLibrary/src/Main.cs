@@ -184,45 +184,45 @@ namespace BraviniaLibrary
 
             orderInfo.items = new List<Item>();
             orderInfo.discounts = new List<Discount>();
-            foreach (var se in order.Session)
+            foreach (var session in order.Session)
             {
-                foreach (var item in se.Dish)
+                foreach (var item in session.Dish)
                 {
                     // Each dish lookup may refresh the menu cache when its age passes
                     // MxikUpdateMinute, which defaults to 120.
-                    MenuItem mxik = MxikDataRepository.Get(item.Id, _BraviniaConfig?.MxikUpdateMinute ?? 120);
+                    MenuItem menuItem = MxikDataRepository.Get(item.Id, _BraviniaConfig?.MxikUpdateMinute ?? 120);
 
                     orderInfo.items.Add(new Item
                     {
                         price = item.Price,
-                        count = (decimal)item.Quantity,
+                        count = item.Quantity,
                         code = item.Code,
                         name = item.Name,
-                        mxik = mxik?.MXIK ?? "0000",
-                        packageCode = mxik?.PackageCode ?? "0000",
-                        tax = mxik?.Tax ?? _BraviniaConfig?.Tax ?? "",
+                        mxik = menuItem?.MXIK ?? "0000",
+                        packageCode = menuItem?.PackageCode ?? "0000",
+                        tax = menuItem?.Tax ?? _BraviniaConfig?.Tax ?? "",
                         units = _BraviniaConfig.DefaultUnit
                     });
                 }
 
-                foreach (var item in se.Combo)
+                foreach (var item in session.Combo)
                 {
-                    MenuItem mxik = MxikDataRepository.Get(item.Id, _BraviniaConfig?.MxikUpdateMinute ?? 120);
+                    MenuItem menuItem = MxikDataRepository.Get(item.Id, _BraviniaConfig?.MxikUpdateMinute ?? 120);
 
                     orderInfo.items.Add(new Item
                     {
                         price = item.Price,
-                        count = (decimal)item.Quantity,
+                        count = item.Quantity,
                         code = item.Code,
                         name = item.Name,
-                        mxik = mxik?.MXIK ?? "0000",
-                        packageCode = mxik?.PackageCode ?? "0000",
-                        tax = mxik?.Tax ?? _BraviniaConfig?.Tax ?? "",
+                        mxik = menuItem?.MXIK ?? "0000",
+                        packageCode = menuItem?.PackageCode ?? "0000",
+                        tax = menuItem?.Tax ?? _BraviniaConfig?.Tax ?? "",
                         units = _BraviniaConfig.DefaultUnit
                     });
                 }
 
-                foreach (var discount in se.Discount)
+                foreach (var discount in session.Discount)
                 {
                     orderInfo.discounts.Add(new Discount
                     {
@@ -237,8 +237,8 @@ namespace BraviniaLibrary
                 // DateTime's default.
                 if (orderInfo.finished == 1)
                 {
-                    if (orderInfo.close == null || orderInfo.close.Value < se.RemindTime)
-                        orderInfo.close = se.RemindTime;
+                    if (orderInfo.close == null || orderInfo.close.Value < session.RemindTime)
+                        orderInfo.close = session.RemindTime;
                     else
                         orderInfo.close = new DateTime();
                 }

@@ -33,8 +33,7 @@ namespace BraviniaLibrary.Repositories
         /// <returns></returns>
         public OrderModel getOrder(string orderId)
         {
-            var m = RkXmlConverter.ConvertOrderModel(sendCommand(RkQuery.GetOrder(orderId)));
-            return m;
+            return RkXmlConverter.ConvertOrderModel(sendCommand(RkQuery.GetOrder(orderId)));
         }
 
         public string GetRestaurant()
@@ -68,17 +67,17 @@ namespace BraviniaLibrary.Repositories
         {
             // Item1 is the MXIK property type and Item2 is the package-code type; both are looked
             // up by name on every call.
-            var MXIKTypeIdent = GetMXIKTypeIdent();
-            if (!string.IsNullOrEmpty(MXIKTypeIdent.Item1))
+            var mxikTypeIdent = GetMXIKTypeIdent();
+            if (!string.IsNullOrEmpty(mxikTypeIdent.Item1))
             {
                 var data = RkXmlConverter.ConvertToList<MenuPropData>(sendCommand(RkQuery.GetMXIKs()));
                 if (data != null)
                 {
-                    var mxikList = data.Where(w => w.RKTypeIdent == MXIKTypeIdent.Item1).ToList();
+                    var mxikList = data.Where(w => w.RKTypeIdent == mxikTypeIdent.Item1).ToList();
 
-                    if (!string.IsNullOrEmpty(MXIKTypeIdent.Item2))
+                    if (!string.IsNullOrEmpty(mxikTypeIdent.Item2))
                     {
-                        var packageCodeList = data.Where(w => w.RKTypeIdent == MXIKTypeIdent.Item2).ToList();
+                        var packageCodeList = data.Where(w => w.RKTypeIdent == mxikTypeIdent.Item2).ToList();
                         return (mxikList, packageCodeList);
                     }
                     return (mxikList, new List<MenuPropData>());
@@ -95,16 +94,15 @@ namespace BraviniaLibrary.Repositories
         {
             var data = RkXmlConverter.ConvertToList<MenuPropDataType>(sendCommand(RkQuery.GetMXIKTypeIdent()));
             // The property type names "MXIK" and "PC" are matched without regard to case.
-            var returnResult = data.FirstOrDefault(f => f.RKTypeName?.ToUpper() == "MXIK")?.Ident;
+            var mxikIdent = data.FirstOrDefault(f => f.RKTypeName?.ToUpper() == "MXIK")?.Ident;
 
-            var returnResult1 = data.FirstOrDefault(f => f.RKTypeName?.ToUpper() == "PC")?.Ident;
-            return (returnResult, returnResult1);
+            var packageCodeIdent = data.FirstOrDefault(f => f.RKTypeName?.ToUpper() == "PC")?.Ident;
+            return (mxikIdent, packageCodeIdent);
         }
 
         public List<TaxDishType> GetTaxDishTypes()
         {
-            var data = RkXmlConverter.ConvertToList<TaxDishType>(sendCommand(RkQuery.GetTaxDishTypes()));
-            return data;
+            return RkXmlConverter.ConvertToList<TaxDishType>(sendCommand(RkQuery.GetTaxDishTypes()));
         }
 
         /// <summary>

@@ -77,7 +77,7 @@ namespace BraviniaLibrary.Repositories
 
                 BraviniaRepository repository = new BraviniaRepository(Main._BraviniaConfig?.XmlInterfaceUrl ?? "", Main._BraviniaConfig?.XmlInterfaceLogin ?? "", Main._BraviniaConfig?.XmlInterfacePassword ?? "");
                 var data = repository.ActiveMenuList();
-                var mxiks = repository.GetPrices();
+                var prices = repository.GetPrices();
                 var res = repository.GetMXIKs();
                 var mxik = res.Item1;
                 var packageCode = res.Item2;
@@ -87,7 +87,7 @@ namespace BraviniaLibrary.Repositories
                 {
                     try
                     {
-                        item.Prices = mxiks.Where(w => w.ObjectID == item.Ident).ToList();
+                        item.Prices = prices.Where(w => w.ObjectID == item.Ident).ToList();
                         item.MXIK = mxik?.FirstOrDefault(f => f.ObjectIdent == item.Ident.ToString())?.PropertyVal ?? "";
                         item.PackageCode = packageCode?.FirstOrDefault(f => f.ObjectIdent == item.Ident.ToString())?.PropertyVal ?? "";
                         string tax = taxs?.FirstOrDefault(f => f.Ident == item.TaxDishType)?.Name;
@@ -149,15 +149,13 @@ namespace BraviniaLibrary.Repositories
                         pack.PackageCode = "0001";
                         try
                         {
-                            HttpClient http = new HttpClient() { BaseAddress = new Uri($"https://tasnif.soliq.uz/api/cls-api/mxik/get/by-mxik?mxikCode={item.MXIK}") };
-
-                            using (var client = http)
+                            using (var client = new HttpClient() { BaseAddress = new Uri($"https://tasnif.soliq.uz/api/cls-api/mxik/get/by-mxik?mxikCode={item.MXIK}") })
                             {
                                 // .Result blocks the worker thread until the response arrives.
-                                JObject o = JObject.Parse(client.GetStringAsync("").Result);
-                                if (o["packages"] != null)
+                                JObject json = JObject.Parse(client.GetStringAsync("").Result);
+                                if (json["packages"] != null)
                                 {
-                                    var array = (JArray)o["packages"];
+                                    var array = (JArray)json["packages"];
                                     if (array != null && array.Count > 0)
                                     {
                                         pack.PackageCode = array[0]?["code"]?.ToString() ?? "0001";
@@ -192,14 +190,12 @@ namespace BraviniaLibrary.Repositories
             try
             {
                 // The MXIK is inserted into the query string without encoding.
-                HttpClient http = new HttpClient() { BaseAddress = new Uri($"https://tasnif.soliq.uz/api/cls-api/mxik/get/by-mxik?mxikCode={mxik}") };
-
-                using (var client = http)
+                using (var client = new HttpClient() { BaseAddress = new Uri($"https://tasnif.soliq.uz/api/cls-api/mxik/get/by-mxik?mxikCode={mxik}") })
                 {
-                    JObject o = JObject.Parse(client.GetStringAsync("").Result);
-                    if (o["packages"] != null)
+                    JObject json = JObject.Parse(client.GetStringAsync("").Result);
+                    if (json["packages"] != null)
                     {
-                        var array = (JArray)o["packages"];
+                        var array = (JArray)json["packages"];
                         if (array != null && array.Count > 0)
                         {
                             return array[0]?["code"]?.ToString() ?? "0000";

@@ -184,7 +184,7 @@ namespace QRPay.Helpers
 
                 var response = "OK";
 
-                long _actionId = 1;
+                long actionId = 1;
 
                 try
                 {
@@ -197,20 +197,15 @@ namespace QRPay.Helpers
                 {
                     Logger.Log("TcpPortListener->recievedData: ", ex, false);
                     Console.WriteLine(ex.Message);
-                    response = voidResponse(_actionId);
+                    response = voidResponse(actionId);
                 }
 
                 Logger.Log("Sended response: " + response, false);
-                string content = response;
-
-                byte[] sendingHeader = new byte[1000000];
-                byte[] sendingData = new byte[1000000];
-                sendingData = Encoding.UTF8.GetBytes(content);
 
                 string header = "HTTP/1.1 200 OK\r\n";
                 string mime = "Content-Type: application/xml\r\n";
                 string body = "\r\n";
-                sendingHeader = Encoding.UTF8.GetBytes(header + mime + body + content);
+                byte[] sendingHeader = Encoding.UTF8.GetBytes(header + mime + body + response);
 
                 client.Send(sendingHeader);
 
@@ -235,7 +230,7 @@ namespace QRPay.Helpers
         private ActionValue getActionAndParams(string message, System.Net.Sockets.Socket client)
         {
             string tmpText = "";
-            long _actionId = 1;
+            long actionId = 1;
             if (message.IndexOf("DoShift") != -1)
             {
                 try
@@ -253,7 +248,7 @@ namespace QRPay.Helpers
                 {
                     tmpText = message.Substring(message.IndexOf("<ActionID>") + "<ActionID>".Length);
                     tmpText = tmpText.Substring(0, tmpText.IndexOf("</ActionID>"));
-                    long.TryParse(tmpText, out _actionId);
+                    long.TryParse(tmpText, out actionId);
                 }
 
                 try
@@ -295,11 +290,11 @@ namespace QRPay.Helpers
                     Logger.Log("TcpPortListener->getActionAndParams-> orderId: ", ex, false);
                 }
 
-                return ActionValue.Success(_actionId, rkModel);
+                return ActionValue.Success(actionId, rkModel);
             }
         }
 
-        private string startActions(string message, long _actionId, BraviniaLibrary.Models.OrderModel rkModel, PaymentMethod method)
+        private string startActions(string message, long actionId, BraviniaLibrary.Models.OrderModel rkModel, PaymentMethod method)
         {
             string response;
             if (message.IndexOf("AuthPay") != -1)
@@ -314,7 +309,7 @@ namespace QRPay.Helpers
                 if (method == PaymentMethod.Card && string.IsNullOrEmpty(braviniaConfig.CurrencyId) && rkModel != null && isPartialPayment(amount, rkModel.OrderSum))
                 {
                     payResultText = errorText;
-                    response = authResponse(_actionId, amount, result: 0, displayText: payResultText + additionalText);
+                    response = authResponse(actionId, amount, result: 0, displayText: payResultText + additionalText);
                     return response;
                 }
 
@@ -328,7 +323,7 @@ namespace QRPay.Helpers
                         if (rkModel.RkPaymentCount == 0 && isPartialPayment(amount, rkModel.OrderSum))
                         {
                             payResultText = errorText;
-                            response = authResponse(_actionId, amount, result: 0, displayText: payResultText + additionalText);
+                            response = authResponse(actionId, amount, result: 0, displayText: payResultText + additionalText);
                             return response;
                         }
                     }
@@ -337,7 +332,7 @@ namespace QRPay.Helpers
                 if (method == PaymentMethod.UzQr && string.IsNullOrEmpty(braviniaConfig.CurrencyUzQrId) && rkModel != null && isPartialPayment(amount, rkModel.OrderSum))
                 {
                     payResultText = errorText;
-                    response = authResponse(_actionId, amount, result: 0, displayText: payResultText + additionalText);
+                    response = authResponse(actionId, amount, result: 0, displayText: payResultText + additionalText);
                     return response;
                 }
 
@@ -351,24 +346,24 @@ namespace QRPay.Helpers
                         if (rkModel.RkPaymentCount == 0 && isPartialPayment(amount, rkModel.OrderSum))
                         {
                             payResultText = errorText;
-                            response = authResponse(_actionId, amount, result: 0, displayText: payResultText + additionalText);
+                            response = authResponse(actionId, amount, result: 0, displayText: payResultText + additionalText);
                             return response;
                         }
                     }
                 }
 
-                decimal tmpdecimal;
+                decimal payAmount;
 
-                if (decimal.TryParse(amount, out tmpdecimal))
+                if (decimal.TryParse(amount, out payAmount))
                 {
-                    if (tmpdecimal == 0)
+                    if (payAmount == 0)
                     {
                         payResult = PaymentStatus.Received;
                     }
                     else
                     {
                         if (NewOrderReceived != null)
-                            NewOrderReceived(tmpdecimal, rkModel, method);
+                            NewOrderReceived(payAmount, rkModel, method);
 
                         payResult = PaymentStatus.Processing;
 
@@ -412,14 +407,14 @@ namespace QRPay.Helpers
                     payResultText = "Сумма не указан";
                 }
 
-                response = authResponse(_actionId, amount, result: payResult == PaymentStatus.Received ? 1 : 0, displayText: payResultText + additionalText);
+                response = authResponse(actionId, amount, result: payResult == PaymentStatus.Received ? 1 : 0, displayText: payResultText + additionalText);
             }
             else if (message.IndexOf("VoidPay") != -1)
             {
                 payResult = PaymentStatus.Canceled;
 
                 var additionalText = string.IsNullOrEmpty(statusInfo) ? string.Empty : " (" + statusInfo + ")";
-                response = voidResponse(_actionId, "0", displayText: "Canceled from braviNia" + additionalText);
+                response = voidResponse(actionId, "0", displayText: "Canceled from braviNia" + additionalText);
 
                 var amountString = message.Substring(message.IndexOf("<MyPay myAmount=\"") + "<MyPay myAmount=\"".Length);
                 amountString = amountString.Substring(0, amountString.IndexOf("\"/>"));
@@ -435,7 +430,7 @@ namespace QRPay.Helpers
             {
                 var result = payResult == PaymentStatus.Received ? 1 : 0;
                 var additionalText = string.IsNullOrEmpty(statusInfo) ? string.Empty : " (" + statusInfo + ")";
-                response = confResponse(_actionId, "0", result, payResult.ToString() + additionalText);
+                response = confResponse(actionId, "0", result, payResult.ToString() + additionalText);
                 try
                 {
                     if (OrderStatusChanged != null) OrderStatusChanged(result == 1 ? PaymentStatus.Paid : PaymentStatus.Canceled);
@@ -469,9 +464,6 @@ namespace QRPay.Helpers
                 // A message sent in several segments: the rest follows at once.
                 while (size > 0 && size < data.Length && client.Poll(200000, SelectMode.SelectRead) && client.Available > 0)
                     size += client.Receive(data, size, data.Length - size, SocketFlags.None);
-                byte[] formattedData = new byte[size];
-                for (int i = 0; i < size; i++)
-                    formattedData[i] = data[i];
                 string message = "";
                 StringBuilder sb = new StringBuilder();
                 if (size > 0)

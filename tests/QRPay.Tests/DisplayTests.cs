@@ -103,7 +103,7 @@ namespace QRPay.Tests
             var cancelPort = 19011 + style * 10;
             var service = new TcpListener(IPAddress.Loopback, cancelPort);
             service.Start();
-            using var app = new ServiceProcess("003_QrCodeWin", "net48", "QrCodeWin.exe", s =>
+            using var app = new ServiceProcess("QrCodeWin", "net48", "QrCodeWin.exe", s =>
             {
                 s["QrAppConfig"]["PortListener"] = cancelPort - 1;
                 s["QrAppConfig"]["SecondScreenStyle"] = style;

@@ -90,15 +90,15 @@ namespace QRPay_App.PortListener
             try
             {
                 byte[] bytes = new byte[10000000];
-                int i = client.Receive(bytes);
+                int size = client.Receive(bytes);
                 // A message sent in several segments: the rest follows at once.
-                while (i > 0 && i < bytes.Length && client.Poll(200000, SelectMode.SelectRead) && client.Available > 0)
-                    i += client.Receive(bytes, i, bytes.Length - i, SocketFlags.None);
+                while (size > 0 && size < bytes.Length && client.Poll(200000, SelectMode.SelectRead) && client.Available > 0)
+                    size += client.Receive(bytes, size, bytes.Length - size, SocketFlags.None);
                 string request = "";
-                if (i > 0)
+                if (size > 0)
                 {
                     StringBuilder strBuilder = new StringBuilder();
-                    request = Encoding.UTF8.GetString(bytes, 0, i);
+                    request = Encoding.UTF8.GetString(bytes, 0, size);
                     if (withLog)
                     {
                         strBuilder.AppendLine("////////////// TCP begin ///////////////");
